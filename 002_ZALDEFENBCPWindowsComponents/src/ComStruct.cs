@@ -610,7 +610,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 		    //Port type check
 		    if (string.IsNullOrEmpty(lpszParam)){
-		        Result = 0x800A0834;
+		        Result = (long)enumErrorCode.ERR_PORTSETTING;
 		        return false;
 		    }
 
@@ -621,23 +621,23 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 0:         //Com port
                 {
                     if (param.Length < 5) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,3);
                     if (portName != "COM") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     if (iIssMode == 1) {
                         if (!ConnectUnSyncCom(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
                     else {
                         if (!ConnectSyncCom(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
@@ -646,17 +646,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 1:     //Driver
                 {
                     if (param.Length < 5) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,4);
                     if (portName != "DRV:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(4, param.Length - 4);
                     if (!ConnectDrv(portName)) {
-                        Result = 0x800A03E8;
+                        Result = (long)enumErrorCode.ERR_OPENPORT;
                         return false;
                     }
                 }
@@ -664,17 +664,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 2:     //file
                 {
                     if (param.Length < 6) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,5);
                     if (portName != "FILE:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(5, param.Length - 5);
                     if (!ConnectFile(portName)) {
-                        Result = 0x800A03E8;
+                        Result = (long)enumErrorCode.ERR_OPENPORT;
                         return false;
                     }
                 }
@@ -682,23 +682,23 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 3://socket
                 {
                     if (param.Length < 7) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,4);
                     if (portName != "TCP:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     if (iIssMode == 1) {
                         if (!ConnectUnSyncSocket(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
                     else {
                         if (!ConnectSyncSocket(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
@@ -707,18 +707,18 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 4://usb
                 {
                     if (param.Length < 4) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,4);
 
                     if (portName != "USB:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     usbDevice = new UsbControl();
                     if (UsbDeviceName == null || !ConnectUSBDevice(UsbDeviceName)) {
-                        Result = 0x800A03E8;
+                        Result = (long)enumErrorCode.ERR_OPENPORT;
                         usbDevice = null;
                         return false;
                     }
@@ -727,12 +727,12 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 5://BT
                 {
                     if (param.Length < 14) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,13);
                     if (portName != "Bluetooth:COM") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     try {
@@ -740,24 +740,24 @@ namespace ZALDEFEN.BCP.Windows.Components
                         // number is caught below as a format error.
                         int ComNumber = int.Parse(param.Substring(13));
                         if (ComNumber < 1 || ComNumber > 99) {
-                            Result = 0x800A0834;
+                            Result = (long)enumErrorCode.ERR_PORTSETTING;
                             return false;
                         }
                         SerialDevice = new SerialControl();
                         if (!ConnetBTDevice("COM" + ComNumber)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             SerialDevice = null;
                             return false;
                         }
                     }catch (Exception) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                 }
                     break;
                 default: //Error
                 {
-                    Result = 0x800A03E8;
+                    Result = (long)enumErrorCode.ERR_OPENPORT;
                     return false;
                 }
             }
@@ -1536,7 +1536,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 					iStatus = -2;
 					if (iIssMode == 1) {
 						RecObject pRecObj = new RecObject();
-						pRecObj.SetRecDataEx(0x800A03EB, null, 0);
+						pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_SEND_TIMEOUT, null, 0);
 						AddRecData(pRecObj);
 						SendTimeOutCount = 0;
 					}
@@ -1826,7 +1826,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 									&& ret[11] == '\r'   && ret[12] == '\n') {
                                         //正しい伝文ならば、バッファに伝文を追加して、データバッファから抜き取る
 										RecObject pRecObj = new RecObject();
-										pRecObj.SetRecDataEx(0x800A044E, ret, 13);
+										pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_NOTREADY, ret, 13);
 										AddRecData(pRecObj);
 										RemoveReceiveBuffer( index-1, 13 );
 										continue;
@@ -1863,7 +1863,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 							}
 							if (placeHolder != "") {
 								RecObject pRecObj = new RecObject();
-								pRecObj.SetRecDataEx(0x800A044E, placeHolder, 13);
+								pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_NOTREADY, placeHolder, 13);
 								AddRecData(pRecObj);
 								RemoveReceiveBuffer( index, 5 );
 								continue;
@@ -1983,7 +1983,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				if (PrinterStatus != null) {
 					PrinterStatus = sBuffer;
 				}
-				Result = 0x800A044D;				//センサ情報無し
+				Result = (long)enumErrorCode.ERR_RESPONSE;				//センサ情報無し
 				return -1;
 			}
 			pHead.GetRecData(ref sBuffer);
@@ -2014,14 +2014,14 @@ namespace ZALDEFEN.BCP.Windows.Components
 					if (PrinterStatus != null) {
 						PrinterStatus = sBuffer;
 					}
-					Result = 0x800A044E;
+					Result = (long)enumErrorCode.ERR_NOTREADY;
 					mExist = 0;
 					break;
 				default:
 					if (PrinterStatus != null) {
 						PrinterStatus = sBuffer;
 					}
-					Result = 0x800A044E;
+					Result = (long)enumErrorCode.ERR_NOTREADY;
 					mExist = nWord;
 					break;
 			}
@@ -2233,7 +2233,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			if (iIssMode == 1)
 			{
 				RecObject pRecObj = new RecObject();
-				pRecObj.SetRecDataEx(0x800A03EB, null, 0);
+				pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_SEND_TIMEOUT, null, 0);
 				AddRecData(pRecObj);
 				SendTimeOutCount = 0;
 			}
@@ -2242,7 +2242,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		public void SetNoActiveObject() {
 			if (iIssMode == 1) {
 				RecObject pRecObj = new RecObject();
-				pRecObj.SetRecDataEx(0x800A044D, null, 0);
+				pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_RESPONSE, null, 0);
 				AddRecData(pRecObj);
 				SendTimeOutCount = 0;
 			}
@@ -2532,7 +2532,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				}
 				try {
 					mtxSocket.WaitOne();
-					bool result = usbDevice.Send( pPrinterBlock.pBlock, 0, pPrinterBlock.pBlock.Length, 1000 );
+					bool result = usbDevice.Send( pPrinterBlock.pBlock, 0, pPrinterBlock.BlockSize, 1000 );
 					mtxSocket.ReleaseMutex();
 					if (!result) {
 						return false;
@@ -2594,6 +2594,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 					mtxSocket.WaitOne();
 					// A send exception posts one timeout message. The watch loop then stops all
 					// I/O on this socket.
+					// Only the BlockSize bytes in use are sent, not the reserved tail of pBlock.
+					Array.Resize( ref pPrinterBlock.pBlock, pPrinterBlock.BlockSize );
 					sck.Send( pPrinterBlock.pBlock );
 					mtxSocket.ReleaseMutex();
 					bWritten = true;

@@ -756,7 +756,7 @@ namespace ZALDEFEN.BCP.Windows.Components
             pFigure = new Line();
             break;													//ラインクラスﾎﾟｲﾝ
           case 2:
-            pFigure = new Rectangle();
+            pFigure = new Rect();
             break;												//矩形クラスﾎﾟｲﾝ
           case 3:
             pFigure = new RoundRect();
