@@ -1,3 +1,4 @@
+using System.IO;
 using Xunit;
 using ZALDEFEN.BCP.Windows.Components;
 
@@ -19,6 +20,72 @@ namespace ZALDEFEN.Tests
 				Assert.Equal("0010000", status);
 				Assert.True(bcp.ClosePort(out result));
 				Assert.Equal("\x1bU1;0001\n\0\x1bWS\n\0", printer.Log());
+			}
+		}
+
+		[Fact]
+		public void TcpAsyncIssueReturnsOnceQueuedAndStatusArrives()
+		{
+			using (PrinterStandIn printer = new PrinterStandIn())
+			using (BCPControl bcp = new BCPControl { PortSetting = printer.TcpPort, IssMode = (int)enumIssMode.ns_ScanIssMode, ControlCode = 1 })
+			{
+				long result;
+				string status = "";
+				Assert.True(bcp.LoadLfmFile(LfmFileTests.DataPath("label.lfm"), "B-EX4", null, out result));
+				Assert.True(bcp.OpenPort(out result));
+				Assert.True(bcp.Issue(1, 0, ref status, out result));
+				Assert.Equal("", status);
+				Assert.EndsWith("{XS;I,0001,0000C3001|}", printer.Log());
+				Assert.True(bcp.GetStatus(ref status, out result));
+				Assert.Equal("0010000", status);
+				bcp.ClosePort(out result);
+			}
+		}
+
+		[Fact]
+		public void PrinterErrorIsToldWithItsText()
+		{
+			string messages = Path.GetTempFileName();
+			File.WriteAllText(messages, "[MESSAGE]\r\n06=Label end\r\n800A044D=No answer\r\n");
+			using (PrinterStandIn printer = new PrinterStandIn("06"))
+			using (BCPControl bcp = new BCPControl { PortSetting = printer.TcpPort, Language = 1 })
+			{
+				long result;
+				string status = "", message = "";
+				bcp.OpenPort(out result);
+				Assert.True(bcp.GetStatus(ref status, out result));
+				Assert.Equal("0610000", status);
+				bcp.CheckIssueRetMsg(status, (long)enumErrorCode.ERR_NOTREADY, ref message);
+				Assert.Equal("Printer error (status: 0610000)", message);
+				bcp.MessageFile = messages;
+				bcp.CheckIssueRetMsg(status, (long)enumErrorCode.ERR_NOTREADY, ref message);
+				Assert.Equal("Label end", message);
+				bcp.CheckIssueRetMsg("", (long)enumErrorCode.ERR_RESPONSE, ref message);
+				Assert.Equal("No answer", message);
+				bcp.ClosePort(out result);
+			}
+			File.Delete(messages);
+		}
+
+		[Fact]
+		public void RefusesBadSettingsAndClosedPort()
+		{
+			using (BCPControl bcp = new BCPControl())
+			{
+				long result;
+				string status = "";
+				bcp.PortSetting = "COM1";
+				Assert.False(bcp.OpenPort(out result));
+				Assert.Equal((long)enumErrorCode.ERR_PORTSETTING, result);
+				bcp.PortSetting = "TCP://127.0.0.1:1";
+				Assert.False(bcp.OpenPort(out result));
+				Assert.Equal((long)enumErrorCode.ERR_OPENPORT, result);
+				Assert.False(bcp.SendCommand("WS", out result));
+				Assert.Equal((long)enumErrorCode.ERR_PORTCLOSED, result);
+				Assert.False(bcp.Issue(1, 0, ref status, out result));
+				Assert.Equal((long)enumErrorCode.ERR_PORTCLOSED, result);
+				Assert.False(bcp.ClosePort(out result));
+				Assert.Equal((long)enumErrorCode.ERR_PORTCLOSED, result);
 			}
 		}
 	}

@@ -334,13 +334,26 @@ namespace ZALDEFEN.BCP.Windows.Components
 		/// </summary>
 		public bool GetMessage(string Key, ref string Message)
 		{
+			if (Key != null && Key.Length >= 2 && char.IsDigit(Key[0]) && char.IsDigit(Key[1]))
+			{
+				Key = Key.Substring(0, 2);
+			}
+			return ReadMessage(Key, ref Message);
+		}
+
+		/// <summary>
+		/// エラーコードは16進の文字列(例 800A044E)で引く
+		/// </summary>
+		public bool GetMessage(long Code, ref string Message)
+		{
+			return ReadMessage(Code.ToString("X"), ref Message);
+		}
+
+		private bool ReadMessage(string Key, ref string Message)
+		{
 			if (string.IsNullOrEmpty(MessageFile) || !File.Exists(MessageFile) || string.IsNullOrEmpty(Key))
 			{
 				return false;
-			}
-			if (Key.Length >= 2 && char.IsDigit(Key[0]) && char.IsDigit(Key[1]))
-			{
-				Key = Key.Substring(0, 2);
 			}
 			string sMessage = Generate.GetPrivateProfileString("MESSAGE", Key, "", MessageFile);
 			if (sMessage.Length == 0)
@@ -349,14 +362,6 @@ namespace ZALDEFEN.BCP.Windows.Components
 			}
 			Message = sMessage.Replace("\\n", "\r\n");
 			return true;
-		}
-
-		/// <summary>
-		/// エラーコードは16進の文字列(例 800A044E)で引く
-		/// </summary>
-		public bool GetMessage(long Code, ref string Message)
-		{
-			return GetMessage(Code.ToString("X"), ref Message);
 		}
 
 		/// <summary>
@@ -391,16 +396,18 @@ namespace ZALDEFEN.BCP.Windows.Components
 			m_Lfm.DeleteContents();
 			try
 			{
+				// 項目の欠けたファイルは読込み中に例外になる
 				m_Lfm.ReadfiletoArray(LfmPath, Generate.GetDefaultEncoding());
+				m_Lfm.SetLFMName(LfmPath);
+				if (!m_Lfm.LoadPrinterInfo(PrinterType ?? "", out Result) || !m_Lfm.LoadLfm(ref Result))
+				{
+					return false;
+				}
 			}
 			catch (Exception)
 			{
+				m_Lfm.DeleteContents();
 				Result = (long)MyError.PTRFILEERR;
-				return false;
-			}
-			m_Lfm.SetLFMName(LfmPath);
-			if (!m_Lfm.LoadPrinterInfo(PrinterType ?? "", out Result) || !m_Lfm.LoadLfm(ref Result))
-			{
 				return false;
 			}
 			BarRotate Rotate = new BarRotate();
