@@ -1,5 +1,4 @@
 using System.IO;
-using System.Runtime.CompilerServices;
 using Xunit;
 using ZALDEFEN.BCP.Windows.Components;
 
@@ -13,12 +12,12 @@ namespace ZALDEFEN.Tests
 		{
 			string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(dir);
-			File.Copy(Path.Combine(DataDir(), "logo.bmp"), Path.Combine(dir, "logo.bmp"));
+			File.Copy(LfmFileTests.DataPath("logo.bmp"), Path.Combine(dir, "logo.bmp"));
 			string lfm = Path.Combine(dir, "label.lfm");
 			File.WriteAllText(lfm, "[Paper]\nPrinter=B-EX4T\nPaperSize=1000,500\nLabelFormSize=1000,500\n"
 				+ "LeftMergine=0\nTopMergine=0\nSensore=0\nPrintSpeed=3\nPrintMode=C\nNoOfObjects=2\n"
 				+ "[Object]\n1=6,LOGO,100,200,120,205,0,0\n2=20,TAG,0,0,0,0,0,0\n"
-				+ "[Extention]\n1=0\n2=0\n[Sample]\n1=logo.bmp\n2=SAMPLE\n");
+				+ "[Extention]\n1=128\n2=0\n[Sample]\n1=logo.bmp\n2=SAMPLE\n");
 			string ini = Path.Combine(dir, "printer.ini");
 			File.WriteAllText(ini, "[PRINTSYSTEM]\nSENDBYTE=1\nSENDLINE=3\n");
 
@@ -40,11 +39,6 @@ namespace ZALDEFEN.Tests
 					+ "\x1bRB30;E200,34\n\0", printer.Log());
 			}
 			Directory.Delete(dir, true);
-		}
-
-		private static string DataDir([CallerFilePath] string here = "")
-		{
-			return Path.Combine(Path.GetDirectoryName(here), "data");
 		}
 	}
 }

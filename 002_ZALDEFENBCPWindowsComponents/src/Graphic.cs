@@ -7,12 +7,11 @@ namespace ZALDEFEN.BCP.Windows.Components
 {
     /// <summary>
     /// Bitmap file figure (mode 6). Its data is the bitmap path, and the sample is the path printed
-    /// until data is set. Extension fields: 0 rotation (quarter turns clockwise, 0 to 3), 1 the
-    /// brightness (0 to 255) below which a pixel is printed, 128 when empty.
+    /// until data is set. Extension field 0: the brightness (0 to 255) below which a pixel is
+    /// printed, 128 when empty.
     /// </summary>
     class Graphic : Figure
     {
-        int Rotation;        //回転
         int Threshold;       //黒とする明るさ
         int GraphicType;     //SG の描画方法
 
@@ -31,16 +30,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             }
 
             p = Generate.GetOneFieldFromString(m_Extention, 0);
-            try
-            {
-                Rotation = Convert.ToInt32(p);
-            }
-            catch (FormatException)
-            {
-                Rotation = 0;
-            }
-
-            p = Generate.GetOneFieldFromString(m_Extention, 1);
             try
             {
                 Threshold = Convert.ToInt32(p);
@@ -92,12 +81,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             return true;
         }
 
-        public override int GetSendDataSize(Encoding enc)
-        {
-            byte[] buffer = GraphicCommands();
-            return (buffer == null) ? 0 : buffer.Length;
-        }
-
         /// <summary>
         /// One SG command for each piece of at most iSendX bytes by iSendY lines:
         /// SG;X,Y,width in bytes,height in lines,type,rows. Even types take each byte as two
@@ -118,7 +101,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             using (bmp)
             using (MemoryStream ms = new MemoryStream())
             {
-                bmp.RotateFlip((RotateFlipType)Rotation);
                 int width = (bmp.Width + 7) / 8;
                 for (int y0 = 0; y0 < bmp.Height; y0 += iSendY)
                 {

@@ -28,7 +28,7 @@ namespace ZALDEFEN.BCP.Windows.Components
         public override bool SetDataCommand(int iCode, ref TRANSBLOCK wpTrans, ref BarSet Barset, ref ComStruct pCom, Encoding enc)
         {
             SetCtlCode(iCode);
-            byte[] buffer = enc.GetBytes(DataCommand());
+            byte[] buffer = enc.GetBytes(string.Format("{0}RB{1:D2};{2}{3}{4}", cTop, m_ObjID, m_szIssData, cLast1, cLast2));
 
             int intDoneLength = 0;
             TRANSBLOCK trans;
@@ -45,14 +45,5 @@ namespace ZALDEFEN.BCP.Windows.Components
             return true;
         }
 
-        public override int GetSendDataSize(Encoding enc)
-        {
-            return enc.GetByteCount(DataCommand());
-        }
-
-        string DataCommand()
-        {
-            return string.Format("{0}RB{1:D2};{2}{3}{4}", cTop, m_ObjID, m_szIssData, cLast1, cLast2);
-        }
     }
 }
