@@ -68,11 +68,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             }
             return true;
         }
-
-        public override int GetSendDataSize(Encoding enc)
-        {
-            return enc.GetByteCount(GetLineCommand());
-        }
     }
 
     /// <summary>
