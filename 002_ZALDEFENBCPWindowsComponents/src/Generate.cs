@@ -113,7 +113,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 					Data.Append(code39[sum % 43]);
 					return true;
 				case 'H':
-					// NW-7: 前後のスタート/ストップ(A～D)も計算に含める
+					// NW-7: 前後のスタート/ストップ(A～D)も計算に含め、ストップの前に付ける
 					const string nw7 = "0123456789-$:/.+ABCD";
 					foreach (char c in data.ToUpper())
 					{
@@ -122,7 +122,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 							return false;
 						sum += v;
 					}
-					Data.Append(nw7[(16 - sum % 16) % 16]);
+					Data.Insert((nw7.IndexOf(char.ToUpper(data[data.Length - 1])) < 16) ? data.Length : data.Length - 1, nw7[(16 - sum % 16) % 16]);
 					return true;
 			}
 			for (int i = 0; i < data.Length; i++)
