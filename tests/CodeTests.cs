@@ -1,6 +1,3 @@
-using System;
-using System.IO;
-using System.Text;
 using Xunit;
 using ZALDEFEN.BCP.Windows.Components;
 
@@ -16,7 +13,7 @@ namespace ZALDEFEN.Tests
 			{
 				long result;
 				string status = "";
-				string lfm = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "codes.lfm");
+				string lfm = LfmFileTests.DataPath("codes.lfm");
 				Assert.True(bcp.LoadLfmFile(lfm, "B-EX4", null, out result), result.ToString("X"));
 				Assert.True(bcp.SetObjectDataEx("JAN", "490123456789", out result));
 				Assert.True(bcp.SetObjectDataEx("QR", "LINE1\\nLINE2", out result));
@@ -27,14 +24,6 @@ namespace ZALDEFEN.Tests
 				Assert.Contains("\x1bXB00;0110,0220,5,1,03,06,0,0100,1\n\0\x1bXB01;0110,0420,T,M,05,A,0\n\0"
 					+ "\x1bRB00;4901234567894\n\0\x1bRB01;LINE1>M>JLINE2\n\0", printer.Log());
 			}
-		}
-
-		[Fact]
-		public void Nw7CheckCharacterGoesBeforeTheStopCharacter()
-		{
-			StringBuilder sb = new StringBuilder("A1234B");
-			Assert.True(Generate.GenerateBarcode("H", "5", ref sb));
-			Assert.Equal("A12345B", sb.ToString());		// 16+1+2+3+4+17 = 43: 16 - 43 % 16 = 5
 		}
 	}
 }

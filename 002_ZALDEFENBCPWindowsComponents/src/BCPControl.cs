@@ -248,21 +248,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			{
 				return false;
 			}
-			byte[] bytes = m_Lfm.GetCurrentEncoding().GetBytes(Data ?? "");
-			for (int offset = 0; offset < bytes.Length; )
-			{
-				int iSize = Math.Min(m_Com.COMMANDSIZE, bytes.Length - offset);
-				TRANSBLOCK pTrans = m_Com.GetTransBlock(iSize);
-				if (pTrans == null)
-				{
-					Result = (long)enumErrorCode.ERR_SEND;
-					return false;
-				}
-				Buffer.BlockCopy(bytes, offset, pTrans.pBlock, pTrans.BlockSize, iSize);
-				pTrans.BlockSize += iSize;
-				offset += iSize;
-			}
-			if (!m_Com.FlushSendBuffer())
+			if (!m_Com.SetTransData(m_Lfm.GetCurrentEncoding().GetBytes(Data ?? "")) || !m_Com.FlushSendBuffer())
 			{
 				Result = (long)enumErrorCode.ERR_SEND;
 				return false;

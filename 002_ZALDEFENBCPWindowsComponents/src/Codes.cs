@@ -39,19 +39,19 @@ namespace ZALDEFEN.BCP.Windows.Components
             {
                 return false;
             }
-            m_Rotate = GetExtInt(0);
+            m_Rotate = GetExtentionField(0);
             if (m_2D)
             {
-                m_Cell = GetExtInt(1);
+                m_Cell = GetExtentionField(1);
                 m_ErrorLevel = Generate.GetOneFieldFromString(m_Extention, 2);
                 m_Mode = Generate.GetOneFieldFromString(m_Extention, 3);
             }
             else
             {
-                m_Narrow = GetExtInt(1);
-                m_Wide = GetExtInt(2);
-                m_Height = GetExtInt(3);
-                m_Readable = GetExtInt(4);
+                m_Narrow = GetExtentionField(1);
+                m_Wide = GetExtentionField(2);
+                m_Height = GetExtentionField(3);
+                m_Readable = GetExtentionField(4);
                 try
                 {
                     m_CheckDigit = Convert.ToChar(Generate.GetOneFieldFromString(m_Extention, 5));
@@ -64,19 +64,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             // 改行の変換と CopyIssOne を通して、データ設定が無くてもサンプルを印字する
             SetIssData(Generate.GetOneFieldFromString(m_Sample, 0));
             return true;
-        }
-
-        // 拡張データの n 番目の数値(読めなければ 0)
-        int GetExtInt(int n)
-        {
-            try
-            {
-                return Convert.ToInt32(Generate.GetOneFieldFromString(m_Extention, n));
-            }
-            catch (FormatException)
-            {
-                return 0;
-            }
         }
 
         public override int CheckObjID()
@@ -118,11 +105,6 @@ namespace ZALDEFEN.BCP.Windows.Components
                 cTop, m_ObjID, x, y, type, m_CheckDigit, m_Narrow, m_Wide, m_Rotate, m_Height, m_Readable, cLast1, cLast2);
         }
 
-        string DataCommand()
-        {
-            return string.Format("{0}RB{1:D2};{2}{3}{4}", cTop, m_ObjID, m_szIssData2, cLast1, cLast2);
-        }
-
         public override bool SetFormatCommand(int iCode, ref TRANSBLOCK pTrans, ref BarSet Barset, ref ComStruct pCom)
         {
             SetCtlCode(iCode);
@@ -136,32 +118,13 @@ namespace ZALDEFEN.BCP.Windows.Components
         public override bool SetDataCommand(int iCode, ref TRANSBLOCK wpTrans, ref BarSet Barset, ref ComStruct pCom, Encoding enc)
         {
             SetCtlCode(iCode);
-            byte[] buffer = enc.GetBytes(DataCommand());
-
-            int intDoneLength = 0;
-            TRANSBLOCK trans;
-            // COMMANDSIZE ずつ新しい送信ブロックに入れる
-            while (buffer.Length > intDoneLength)
-            {
-                byte[] copy_buffer = new byte[Math.Min(pCom.COMMANDSIZE, buffer.Length - intDoneLength)];
-                trans = pCom.GetTransBlock(copy_buffer.Length);
-                Array.Copy(buffer, intDoneLength, copy_buffer, 0, copy_buffer.Length);
-                Array.Copy(copy_buffer, 0, trans.pBlock, trans.BlockSize, copy_buffer.Length);
-                trans.BlockSize += copy_buffer.Length;
-                intDoneLength += copy_buffer.Length;
-            }
-            return true;
+            return pCom.SetTransData(enc.GetBytes(string.Format("{0}RB{1:D2};{2}{3}{4}", cTop, m_ObjID, m_szIssData2, cLast1, cLast2)));
         }
 
         // 枠の文字は ESC でも括弧でも3文字なので、どちらでも同じ長さ
         public override int GetSendFormatSize()
         {
             return FormatCommand().Length;
-        }
-
-        public override int GetSendDataSize(Encoding enc)
-        {
-            return enc.GetBytes(DataCommand()).Length;
         }
     }
 

@@ -146,6 +146,25 @@ namespace ZALDEFEN.BCP.Windows.Components
 		}
 
 		/// <summary>
+		/// Copies Data into send blocks, COMMANDSIZE bytes at the most in each, as the figures'
+		/// data commands need; false when no block can be had.
+		/// </summary>
+		public bool SetTransData(byte[] Data)
+		{
+			for (int done = 0; done < Data.Length; ) {
+				int size = Math.Min(COMMANDSIZE, Data.Length - done);
+				TRANSBLOCK trans = GetTransBlock(size);
+				if (trans == null) {
+					return false;
+				}
+				Array.Copy(Data, done, trans.pBlock, trans.BlockSize, size);
+				trans.BlockSize += size;
+				done += size;
+			}
+			return true;
+		}
+
+		/// <summary>
 		/// Starts a new empty current block and moves the previous one, if any, to the end of the
 		/// send queue. The queue and the current block change together under TransBlockLock.
 		/// </summary>

@@ -159,6 +159,18 @@ namespace ZALDEFEN.BCP.Windows.Components
             return true;
 
         }
+        // 拡張データ(m_Extention)の数値項目。数値でなければ 0
+        protected int GetExtentionField(int iField)
+        {
+            try
+            {
+                return Convert.ToInt32(Generate.GetOneFieldFromString(m_Extention, iField));
+            }
+            catch (FormatException)
+            {
+                return 0;
+            }
+        }
         // ID の設定
         public void SetObjID(int iID)
         {

@@ -61,24 +61,7 @@ namespace ZALDEFEN.BCP.Windows.Components
         {
             SetCtlCode(iCode);
             byte[] buffer = GraphicCommands();
-            if (buffer == null)
-            {
-                return false;
-            }
-
-            int intDoneLength = 0;
-            TRANSBLOCK trans;
-            // As in Text, the commands are copied in pieces of at most COMMANDSIZE bytes.
-            while (buffer.Length > intDoneLength)
-            {
-                byte[] copy_buffer = new byte[Math.Min(pCom.COMMANDSIZE, buffer.Length - intDoneLength)];
-                trans = pCom.GetTransBlock(copy_buffer.Length);
-                Array.Copy(buffer, intDoneLength, copy_buffer, 0, copy_buffer.Length);
-                Array.Copy(copy_buffer, 0, trans.pBlock, trans.BlockSize, copy_buffer.Length);
-                trans.BlockSize += copy_buffer.Length;
-                intDoneLength += copy_buffer.Length;
-            }
-            return true;
+            return buffer != null && pCom.SetTransData(buffer);
         }
 
         /// <summary>

@@ -28,21 +28,7 @@ namespace ZALDEFEN.BCP.Windows.Components
         public override bool SetDataCommand(int iCode, ref TRANSBLOCK wpTrans, ref BarSet Barset, ref ComStruct pCom, Encoding enc)
         {
             SetCtlCode(iCode);
-            byte[] buffer = enc.GetBytes(string.Format("{0}RB{1:D2};{2}{3}{4}", cTop, m_ObjID, m_szIssData, cLast1, cLast2));
-
-            int intDoneLength = 0;
-            TRANSBLOCK trans;
-            // As in Text, the command is copied in pieces of at most COMMANDSIZE bytes.
-            while (buffer.Length > intDoneLength)
-            {
-                byte[] copy_buffer = new byte[Math.Min(pCom.COMMANDSIZE, buffer.Length - intDoneLength)];
-                trans = pCom.GetTransBlock(copy_buffer.Length);
-                Array.Copy(buffer, intDoneLength, copy_buffer, 0, copy_buffer.Length);
-                Array.Copy(copy_buffer, 0, trans.pBlock, trans.BlockSize, copy_buffer.Length);
-                trans.BlockSize += copy_buffer.Length;
-                intDoneLength += copy_buffer.Length;
-            }
-            return true;
+            return pCom.SetTransData(enc.GetBytes(string.Format("{0}RB{1:D2};{2}{3}{4}", cTop, m_ObjID, m_szIssData, cLast1, cLast2)));
         }
 
     }

@@ -21,19 +21,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             return true;
         }
 
-        // 拡張データの数値項目 (数値でなければ 0)
-        protected int GetExtentionField(int iField)
-        {
-            try
-            {
-                return Convert.ToInt32(Generate.GetOneFieldFromString(m_Extention, iField));
-            }
-            catch (FormatException)
-            {
-                return 0;
-            }
-        }
-
         // 送る LC コマンド
         protected abstract string GetLineCommand();
 
@@ -51,22 +38,7 @@ namespace ZALDEFEN.BCP.Windows.Components
         public override bool SetDataCommand(int iCode, ref TRANSBLOCK pTrans, ref BarSet Barset, ref ComStruct pCom, Encoding enc)
         {
             SetCtlCode(iCode);
-            byte[] buffer = enc.GetBytes(GetLineCommand());
-
-            // 1ブロック COMMANDSIZE バイトまでに分けて渡す
-            for (int done = 0; done < buffer.Length; )
-            {
-                int size = Math.Min(pCom.COMMANDSIZE, buffer.Length - done);
-                TRANSBLOCK trans = pCom.GetTransBlock(size);
-                if (trans == null)
-                {
-                    return false;
-                }
-                Array.Copy(buffer, done, trans.pBlock, trans.BlockSize, size);
-                trans.BlockSize += size;
-                done += size;
-            }
-            return true;
+            return pCom.SetTransData(enc.GetBytes(GetLineCommand()));
         }
     }
 
