@@ -1926,6 +1926,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 						EventStatus |= 2;
 						SendTimeOutCount = 0;
 					} else {
+						// Done at once: CheckSendComplete still takes the written bytes off the block.
+						EventStatus |= 2;
 						if (RtsEnabled == 1) {
 							Win32.SetCommMask(hCom, Win32.CommEventMask.EV_RXFLAG|Win32.CommEventMask.EV_TXEMPTY|Win32.CommEventMask.EV_CTS|Win32.CommEventMask.EV_DSR|Win32.CommEventMask.EV_ERR);
 						} else {
