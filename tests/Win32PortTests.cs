@@ -49,6 +49,31 @@ namespace ZALDEFEN.Tests
 		}
 
 		[Fact]
+		public void HeldCommandIsCountedAndCancelled()
+		{
+			using (PrinterStandIn printer = new PrinterStandIn())
+			using (PtyLink link = new PtyLink(Path.Combine(m_Dir, "COM2"), printer.Port))
+			using (BCPControl bcp = new BCPControl { PortSetting = "COM2:9600,n,8,1", RecvTimeout = 1 })
+			{
+				long result;
+				int count;
+				Assert.True(bcp.OpenPort(out result), result.ToString("X"));
+				Assert.True(bcp.Reset((int)enumSendMode.ns_CancelJob, 1, out result));		// hold
+				Assert.False(bcp.SendCommand("U1;0001", out result));
+				Assert.Equal((long)enumErrorCode.ERR_SEND_TIMEOUT, result);
+				Assert.True(bcp.GetSendBuffCount(out count, out result));
+				Assert.Equal(1, count);
+				Assert.True(bcp.Reset((int)enumSendMode.ns_CancelJob, 0, out result));		// cancel
+				bcp.GetSendBuffCount(out count, out result);
+				Assert.Equal(0, count);
+				Assert.True(bcp.Reset((int)enumSendMode.ns_CancelJob, 2, out result));		// release
+				Assert.True(bcp.SendCommand("U2;0002", out result), result.ToString("X"));
+				Assert.True(bcp.ClosePort(out result));
+				Assert.Equal("\x1bU2;0002\n\0", printer.Log());
+			}
+		}
+
+		[Fact]
 		public void DriverPutsJobIntoOneSpoolFile()
 		{
 			string printer = Path.Combine(m_Dir, "Label Printer");
