@@ -27,15 +27,17 @@ namespace ZALDEFEN.Tests
 			Directory.Delete(m_Dir, true);
 		}
 
+		// A device (COM, USB) is a pty linked to the printer stand-in; TCP goes to it straight.
 		[Theory]
+		[InlineData(null, "TCP://127.0.0.1:", 0)]
 		[InlineData("COM1", "COM1:9600,n,8,1", 0)]
 		[InlineData("COM1", "COM1:9600,n,8,1", 1)]
 		[InlineData("USB001", @"USB:\\.\USB001", 0)]
-		public void DeviceSendsCommandAndReadsStatus(string device, string port, int issMode)
+		public void PortSendsCommandAndReadsStatus(string device, string port, int issMode)
 		{
 			using (PrinterStandIn printer = new PrinterStandIn())
-			using (PtyLink link = new PtyLink(Path.Combine(m_Dir, device), printer.Port))
-			using (BCPControl bcp = new BCPControl { PortSetting = port, IssMode = issMode })
+			using (PtyLink link = (device == null) ? null : new PtyLink(Path.Combine(m_Dir, device), printer.Port))
+			using (BCPControl bcp = new BCPControl { PortSetting = (device == null) ? port + printer.Port : port, IssMode = issMode })
 			{
 				long result;
 				string status = "";
