@@ -629,7 +629,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 		    //Port type check
 		    if (string.IsNullOrEmpty(lpszParam)){
-		        Result = (long)enumErrorCode.ERR_PORTSETTING;
+		        Result = 0x800A0834;
 		        return false;
 		    }
 
@@ -640,23 +640,23 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 0:         //Com port
                 {
                     if (param.Length < 5) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(0,3);
                     if (portName != "COM") {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     if (iIssMode == 1) {
                         if (!ConnectUnSyncCom(lpszParam)) {
-                            Result = (long)enumErrorCode.ERR_OPENPORT;
+                            Result = 0x800A03E8;
                             return false;
                         }
                     }
                     else {
                         if (!ConnectSyncCom(lpszParam)) {
-                            Result = (long)enumErrorCode.ERR_OPENPORT;
+                            Result = 0x800A03E8;
                             return false;
                         }
                     }
@@ -665,17 +665,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 1:     //Driver
                 {
                     if (param.Length < 5) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(0,4);
                     if (portName != "DRV:") {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(4, param.Length - 4);
                     if (!ConnectDrv(portName)) {
-                        Result = (long)enumErrorCode.ERR_OPENPORT;
+                        Result = 0x800A03E8;
                         return false;
                     }
                 }
@@ -683,17 +683,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 2:     //file
                 {
                     if (param.Length < 6) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(0,5);
                     if (portName != "FILE:") {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(5, param.Length - 5);
                     if (!ConnectFile(portName)) {
-                        Result = (long)enumErrorCode.ERR_OPENPORT;
+                        Result = 0x800A03E8;
                         return false;
                     }
                 }
@@ -701,23 +701,23 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 3://socket
                 {
                     if (param.Length < 7) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(0,4);
                     if (portName != "TCP:") {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     if (iIssMode == 1) {
                         if (!ConnectUnSyncSocket(lpszParam)) {
-                            Result = (long)enumErrorCode.ERR_OPENPORT;
+                            Result = 0x800A03E8;
                             return false;
                         }
                     }
                     else {
                         if (!ConnectSyncSocket(lpszParam)) {
-                            Result = (long)enumErrorCode.ERR_OPENPORT;
+                            Result = 0x800A03E8;
                             return false;
                         }
                     }
@@ -726,18 +726,18 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 4://usb
                 {
                     if (param.Length < 4) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(0,4);
 
                     if (portName != "USB:") {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     usbDevice = new UsbControl();
                     if (UsbDeviceName == null || !ConnectUSBDevice(UsbDeviceName)) {
-                        Result = (long)enumErrorCode.ERR_OPENPORT;
+                        Result = 0x800A03E8;
                         usbDevice = null;
                         return false;
                     }
@@ -746,12 +746,12 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 5://BT
                 {
                     if (param.Length < 14) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     portName = param.Substring(0,13);
                     if (portName != "Bluetooth:COM") {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                     try {
@@ -759,24 +759,24 @@ namespace ZALDEFEN.BCP.Windows.Components
                         // number is caught below as a format error.
                         int ComNumber = int.Parse(param.Substring(13));
                         if (ComNumber < 1 || ComNumber > 99) {
-                            Result = (long)enumErrorCode.ERR_PORTSETTING;
+                            Result = 0x800A0834;
                             return false;
                         }
                         SerialDevice = new SerialControl();
                         if (!ConnetBTDevice("COM" + ComNumber)) {
-                            Result = (long)enumErrorCode.ERR_OPENPORT;
+                            Result = 0x800A03E8;
                             SerialDevice = null;
                             return false;
                         }
                     }catch (Exception) {
-                        Result = (long)enumErrorCode.ERR_PORTSETTING;
+                        Result = 0x800A0834;
                         return false;
                     }
                 }
                     break;
                 default: //Error
                 {
-                    Result = (long)enumErrorCode.ERR_OPENPORT;
+                    Result = 0x800A03E8;
                     return false;
                 }
             }
@@ -1555,7 +1555,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 					iStatus = -2;
 					if (iIssMode == 1) {
 						RecObject pRecObj = new RecObject();
-						pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_SEND_TIMEOUT, null, 0);
+						pRecObj.SetRecDataEx(0x800A03EB, null, 0);
 						AddRecData(pRecObj);
 						SendTimeOutCount = 0;
 					}
@@ -1845,7 +1845,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 									&& ret[11] == '\r'   && ret[12] == '\n') {
                                         //正しい伝文ならば、バッファに伝文を追加して、データバッファから抜き取る
 										RecObject pRecObj = new RecObject();
-										pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_NOTREADY, ret, 13);
+										pRecObj.SetRecDataEx(0x800A044E, ret, 13);
 										AddRecData(pRecObj);
 										RemoveReceiveBuffer( index-1, 13 );
 										continue;
@@ -1882,7 +1882,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 							}
 							if (placeHolder != "") {
 								RecObject pRecObj = new RecObject();
-								pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_NOTREADY, placeHolder, 13);
+								pRecObj.SetRecDataEx(0x800A044E, placeHolder, 13);
 								AddRecData(pRecObj);
 								RemoveReceiveBuffer( index, 5 );
 								continue;
@@ -2004,7 +2004,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				if (PrinterStatus != null) {
 					PrinterStatus = sBuffer;
 				}
-				Result = (long)enumErrorCode.ERR_RESPONSE;				//センサ情報無し
+				Result = 0x800A044D;				//センサ情報無し
 				return -1;
 			}
 			pHead.GetRecData(ref sBuffer);
@@ -2035,14 +2035,14 @@ namespace ZALDEFEN.BCP.Windows.Components
 					if (PrinterStatus != null) {
 						PrinterStatus = sBuffer;
 					}
-					Result = (long)enumErrorCode.ERR_NOTREADY;
+					Result = 0x800A044E;
 					mExist = 0;
 					break;
 				default:
 					if (PrinterStatus != null) {
 						PrinterStatus = sBuffer;
 					}
-					Result = (long)enumErrorCode.ERR_NOTREADY;
+					Result = 0x800A044E;
 					mExist = nWord;
 					break;
 			}
@@ -2254,7 +2254,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			if (iIssMode == 1)
 			{
 				RecObject pRecObj = new RecObject();
-				pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_SEND_TIMEOUT, null, 0);
+				pRecObj.SetRecDataEx(0x800A03EB, null, 0);
 				AddRecData(pRecObj);
 				SendTimeOutCount = 0;
 			}
@@ -2263,7 +2263,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		public void SetNoActiveObject() {
 			if (iIssMode == 1) {
 				RecObject pRecObj = new RecObject();
-				pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_RESPONSE, null, 0);
+				pRecObj.SetRecDataEx(0x800A044D, null, 0);
 				AddRecData(pRecObj);
 				SendTimeOutCount = 0;
 			}
