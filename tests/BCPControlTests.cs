@@ -30,11 +30,13 @@ namespace ZALDEFEN.Tests
 			}
 		}
 
-		// 3 records, by item number in the normal mode, by field name in the scan-issue mode.
+		// 3 records, by item number in the normal mode, by field name in the scan-issue mode;
+		// with end option 2 the dialog counts each record itself, not through IssueEndCnt too.
 		[Theory]
-		[InlineData(enumIssMode.ns_IssMode, "2")]
-		[InlineData(enumIssMode.ns_ScanIssMode, "NAME")]
-		public void BatchIssuesEveryRecordThroughTheDialog(enumIssMode mode, string column)
+		[InlineData(enumIssMode.ns_IssMode, "2", 0)]
+		[InlineData(enumIssMode.ns_ScanIssMode, "NAME", 0)]
+		[InlineData(enumIssMode.ns_ScanIssMode, "NAME", 2)]
+		public void BatchIssuesEveryRecordThroughTheDialog(enumIssMode mode, string column, int endOption)
 		{
 			string data = Path.GetTempFileName();
 			File.WriteAllText(data, column + ",IssueCnt\r\nREC1,1\r\nREC2,2\r\nREC3,1\r\n");
@@ -46,10 +48,11 @@ namespace ZALDEFEN.Tests
 				string status = "";
 				bcp.LoadLfmFile(LfmFileTests.DataPath("label.lfm"), "B-EX4", null, out result);
 				bcp.OpenPort(out result);
-				Assert.True(bcp.AllIssue(data, 0, out printed, ref status, out result), result.ToString("X"));
+				Assert.True(bcp.AllIssue(data, endOption, out printed, ref status, out result), result.ToString("X"));
 				Assert.Equal(3, printed);
 				bcp.ClosePort(out result);
 				string log = printer.Log();
+				Assert.Contains("RC001;REC1\n\0\x1bXS;I,0001,", log);
 				Assert.Contains("RC001;REC3\n\0\x1bXS;I,0001,", log);
 				Assert.Contains("RC001;REC2\n\0\x1bXS;I,0002,", log);
 			}

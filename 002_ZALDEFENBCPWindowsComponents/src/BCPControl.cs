@@ -563,7 +563,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 			if (sStatus.Length >= 3)
 			{
 				iErrFlg = IsNormalStatus(sStatus) ? 0 : 1;
-				if (iErrFlg == 0 && sStatus[2] == '2')
+				// 終了オプション>=2 ではダイアログが送信成功で発行終了を数える
+				if (iErrFlg == 0 && sStatus[2] == '2' && dlg.EndOption < 2)
 				{
 					dlg.IssueEndCnt += 1;					// 発行完了
 				}
