@@ -98,12 +98,13 @@ namespace ZALDEFEN.Tests
 				Assert.True(bcp.BackwardFeed(4, out result));
 				Assert.True(bcp.BadDotCheck(out result));
 				Assert.True(bcp.AreaClear(true, System.Drawing.Rectangle.FromLTRB(1, 2, 30, 40), out result));
+				Assert.True(bcp.AreaClear(false, System.Drawing.Rectangle.FromLTRB(1, 2, 30, 10040), out result));
 				Assert.True(bcp.Reset((int)enumSendMode.ns_PrinterReset, 0, out result));
 				Assert.True(bcp.SetInsertData(4, new byte[] { (byte)'#' }, out result));
 				Assert.True(bcp.SaveData(out result));
 				bcp.ClosePort(out result);
-				Assert.Equal("\x1bT01C30\n\0\0\0\0\x1bIB\n\0\x1bU1;0003\n\0\x1bU2;0004\n\0\x1bHD001,A\n\0"
-					+ "\x1bXR;0001,0002,0030,0040,B\n\0\n\0\x1bWR\n\0"
+				Assert.Equal("\x1bT01C30\n\0\x1bIB\n\0\x1bU1;0003\n\0\x1bU2;0004\n\0\x1bHD001,A\n\0"
+					+ "\x1bXR;0001,0002,0030,0040,B\n\0\x1bXR;0001,00002,0030,10040,A\n\0\n\0\x1bWR\n\0"
 					+ "\x1b" + "C\n\0\x1b" + "D0820,1000,0800\n\0\x1b" + "AX;+000,+000,+00\n\0\x1b" + "AY;+00,1\n\0\x1b" + "AY;+00,0\n\0\x1b" + "C\n\0"
 					+ "\x1bPC000;0110,0272,1,1,B,+00,00,W,J0000,+0000000000,P1\n\0"
 					+ "\x1bPC001;0110,0472,1,1,B,+00,00,W,J0000,+0000000000,P1\n\0"

@@ -71,5 +71,27 @@ namespace ZALDEFEN.Tests
 				Assert.Equal((long)enumErrorCode.ERR_PORTCLOSED, result);
 			}
 		}
+
+		class WatchedCom : ComStruct
+		{
+			public WatchedCom() { SetStartStatus(); }
+			public void Stop() { SetEndStatus(); }
+		}
+
+		// A 0x01 inside the window after a 0x02 is skipped, and the status frame behind it is taken.
+		[Fact]
+		public void StatusFrameIsFoundBehindAStray01()
+		{
+			using (WatchedCom com = new WatchedCom { DeviceNumber = 3 })
+			{
+				com.RecBuffer = "\x01\x02\x01\x01\x02" + "001" + "0000\x03\x04\r\n";
+				com.RecDataLength = com.RecBuffer.Length;
+				System.Threading.Tasks.Task scan = System.Threading.Tasks.Task.Run(() => com.CheckReceiveStatus());
+				bool ended = scan.Wait(5000);
+				com.Stop();
+				Assert.True(ended);
+				Assert.Equal("\x01\x02\x01", com.RecBuffer);
+			}
+		}
 	}
 }

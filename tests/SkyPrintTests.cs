@@ -156,6 +156,14 @@ namespace ZALDEFEN.Tests
 		}
 
 		[Fact]
+		public void StartWithoutUrlIsAFailedParse()
+		{
+			URLData data = URLData.getInstance(string.Empty);
+			Assert.False(data.parseResult);
+			Assert.Equal(new ResourceManager("SkyPrintWin.Properties.Resources", typeof(SettingData).Assembly).GetString("ERROR_URL"), data.errorMessage);
+		}
+
+		[Fact]
 		public void SettingsSurviveRestart()
 		{
 			string file = Path.Combine(Path.GetDirectoryName(typeof(SettingData).Assembly.Location), "SkyPrintSetting.xml");

@@ -57,8 +57,8 @@ namespace SkyPrintWin
             }
             else if (string.IsNullOrEmpty(urlData.printerCommand))
             {
-                //URLなしで起動されたか、URLが読めなかった
-                message = (Environment.GetCommandLineArgs().Length > 1) ? Resources.ERROR_URL : Resources.ERROR_NODATA;
+                //URLから送るデータが得られなかった
+                message = Resources.ERROR_URL;
             }
             else if (string.IsNullOrEmpty(SettingData.GetInstance().DriverName))
             {

@@ -38,9 +38,10 @@ namespace SkyPrintWin
             }
 
             XmlSerializer serializer = new XmlSerializer(typeof(SettingData));
-            StreamReader reader = new StreamReader(filePath, new UTF8Encoding(false));
-            _settingInstance = (SettingData)serializer.Deserialize(reader);
-            reader.Close();
+            using (StreamReader reader = new StreamReader(filePath, new UTF8Encoding(false)))
+            {
+                _settingInstance = (SettingData)serializer.Deserialize(reader);
+            }
         }
 
         public static void SaveSetting()

@@ -144,7 +144,7 @@ namespace SkyPrintWin
                 instance.parameters = new Dictionary<string, string>();
                 foreach (string pair in keyValuePairs)
                 {
-                    string[] splitedString = pair.Split(PARA_EQUAL);
+                    string[] splitedString = pair.Split(new char[] { PARA_EQUAL }, 2);
                     if (splitedString.Length < 2)
                     {
                         log.Info("無効なパラメータ:" + pair);
@@ -207,6 +207,8 @@ namespace SkyPrintWin
             catch (Exception)
             {
                 log.Error("URL解析エラー");
+                instance.errorMessage = Properties.Resources.ERROR_URL;
+                instance.parseResult = false;
                 instance.urlAuthority = string.Empty;
                 instance.urlAbsolutePath = string.Empty;
                 instance.urlQuery = string.Empty;

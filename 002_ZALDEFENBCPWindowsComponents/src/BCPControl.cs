@@ -612,7 +612,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		/// </summary>
 		public bool AreaClear(bool ClrMode, System.Drawing.Rectangle Area, out long Result)
 		{
-			return SendBlock(27, (ref TRANSBLOCK t) => m_Lfm.AreaClearImage(ClrMode, ref Area, ref t), out Result);
+			return SendBlock(29, (ref TRANSBLOCK t) => m_Lfm.AreaClearImage(ClrMode, ref Area, ref t), out Result);
 		}
 
 		/// <summary>

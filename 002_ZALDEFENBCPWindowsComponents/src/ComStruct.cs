@@ -991,6 +991,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		/// </summary>
 		private bool ConnectDrv(string lpszParam)
 		{
+			bWritten = false;
 			if (false == Win32.OpenPrinter(lpszParam, ref hCom, IntPtr.Zero)) {
 				return false;
 			}
@@ -1239,6 +1240,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 			Marshal.WriteIntPtr(polRead,16,new IntPtr(Win32.CreateEvent(0, true, false, null)));
 			Marshal.WriteIntPtr(polEvent,16,new IntPtr(Win32.CreateEvent(0, true, false, null)));
 			if (!CheckLineStatus()) {
+				ComPollingReceiveProc_ThreadStatus = false;
+				pPollingReceiveThread.Join(100);
 				Win32.CloseHandle(Marshal.ReadIntPtr(polEvent,16).ToInt32());
 				Win32.CloseHandle(Marshal.ReadIntPtr(polRead,16).ToInt32());
 				Win32.CloseHandle(Marshal.ReadIntPtr(polWrite,16).ToInt32());
@@ -1424,6 +1427,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 			Marshal.WriteIntPtr(polRead,16,new IntPtr(Win32.CreateEvent(0, true, false, null)));
 			Marshal.WriteIntPtr(polEvent,16,new IntPtr(Win32.CreateEvent(0, true, false, null)));
 			if (!CheckLineStatus()) {
+				ComPollingReceiveProc_ThreadStatus = false;
+				pPollingReceiveThread.Join();
 				ComReceiveWatchProc1_ThreadStatus = false;
 				pReceiveThread.Join();
 				Win32.CloseHandle(Marshal.ReadIntPtr(polEvent,16).ToInt32());
@@ -1832,8 +1837,8 @@ namespace ZALDEFEN.BCP.Windows.Components
                                 // 長さチェック、文字列に0x01が含まれていないか
 								if (ret.IndexOf('\x01',1) != -1) {
 									// A window that holds a second 0x01 is not taken as a frame.
-									// Nothing is removed and the scan moves on.
-									i += index-1;
+									// Nothing is removed and the scan moves on past this 0x02.
+									i = index+1;
 									continue;
 								}
                                 //正しい伝文かどうかを確認する

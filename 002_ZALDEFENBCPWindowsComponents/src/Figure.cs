@@ -153,7 +153,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                     mFieldRect = Rectangle.FromLTRB(mFieldRect.Left, mFieldRect.Bottom, mFieldRect.Right, mFieldRect.Top);
 
                 if (mFieldRect.Left > mFieldRect.Right)
-                    mFieldRect = Rectangle.FromLTRB(mFieldRect.Right, mFieldRect.Bottom, mFieldRect.Left, mFieldRect.Top);
+                    mFieldRect = Rectangle.FromLTRB(mFieldRect.Right, mFieldRect.Top, mFieldRect.Left, mFieldRect.Bottom);
             }
 
             return true;
@@ -190,7 +190,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                     mFieldRect = Rectangle.FromLTRB(mFieldRect.Left, mFieldRect.Bottom, mFieldRect.Right, mFieldRect.Top);
 
                 if (mFieldRect.Left > mFieldRect.Right)
-                    mFieldRect = Rectangle.FromLTRB(mFieldRect.Right, mFieldRect.Bottom, mFieldRect.Left, mFieldRect.Top);
+                    mFieldRect = Rectangle.FromLTRB(mFieldRect.Right, mFieldRect.Top, mFieldRect.Left, mFieldRect.Bottom);
             }
             return true;
         }

@@ -121,7 +121,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				field = Generate.GetOneFieldFromString(szFigData,12);
 				// Each option is a flag/value pair. The value is used only when its flag field
 				// parses to nonzero.
-				iCheckDigit = (区切り文字挿入指定 == 0) ? '0' : field[0];//==0:NULL
+				iCheckDigit = (区切り文字挿入指定 == 0) ? '\0' : field[0];//==0:NULL
 
 				field = Generate.GetOneFieldFromString(szFigData,13);
 				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
@@ -180,7 +180,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 			// AがA文字回りに適正白、BがB文字回りにベタ黒（n文字占有で）
 			//  そしてCは指定n文字分の網白（STC-8050タイプ）
 
-			Back=Generate.GetOneFieldFromString(szFigData,5)[0];
+			field = Generate.GetOneFieldFromString(szFigData,5);
+			Back = (field.Length == 0) ? 'B' : field[0];
 
 			// 文字送り量
 			// サンプルデータによって何に使われているか分かりません。
@@ -643,8 +644,9 @@ namespace ZALDEFEN.BCP.Windows.Components
 					{
 						l = m_szIssData2.Length;
 						// j is the length of the '.' plus the fraction, so the grouping starts
-						// left of the point. For example, "1234.5" becomes "1,234.5".
-						j = l- j2 + 1;
+						// left of the point; the point has moved right by the j3 commas already
+						// put in. For example, "1234567.5" becomes "1,234,567.5".
+						j = l- (j2 + j3) + 1;
 						l -= 3 + j3 * 4+ j;
 						if(l <= 0)
 							break;

@@ -223,7 +223,7 @@ namespace ZALDEFEN.BCP.Windows.Components
       {
         PInfo.piConfig.LabelSize.Width = Convert.ToInt32(lstVerChk.Substring(0, lstVerChk.IndexOf(',')));
       }
-      catch (FormatException)
+      catch (Exception)
       {
         PInfo.piConfig.LabelSize.Width = 0;
       }
@@ -248,7 +248,7 @@ namespace ZALDEFEN.BCP.Windows.Components
       {
         PInfo.piConfig.LabelSize.FormWide = Convert.ToInt32(lstVerChk.Substring(0, lstVerChk.IndexOf(',')));
       }
-      catch (FormatException)
+      catch (Exception)
       {
         PInfo.piConfig.LabelSize.FormWide = 0;
       }
@@ -411,7 +411,7 @@ namespace ZALDEFEN.BCP.Windows.Components
       {
         // A single character at or above '0' is taken as its offset from '0'. This lets letters
         // carry values above 9, for example "A" gives 17. Longer values are parsed as decimal.
-        if (lstVerChk.ToCharArray()[0] >= '0' && lstVerChk.Length == 1)
+        if (lstVerChk.Length == 1 && lstVerChk.ToCharArray()[0] >= '0')
         {
           PInfo.piConfig.executeCmd.sensor = lstVerChk.ToCharArray()[0] - '0';
         }
@@ -1287,14 +1287,25 @@ namespace ZALDEFEN.BCP.Windows.Components
       {
         if (PInfo.piConfig.executeCmd.energyTypeD != -1)
         {
-          // In this branch the sensor is always written as one character, even above 64, so the
-          // ",T" suffix is never added when energyTypeD is set.
-          UString = String.Format(@"{0}XS;I,{1:D4},{2:D3}{3}{4}{5:X}{6}{7}1,S{8:D2}{9}{10}",
-                     cTop, IssueCount, CutInterval,
-                     Convert.ToChar(PInfo.piConfig.executeCmd.sensor + '0'),
-                     PInfo.piConfig.executeCmd.printMode, PInfo.piConfig.executeCmd.speed,
-                     PInfo.piConfig.executeCmd.ribon, PInfo.piConfig.executeCmd.rotation,
-                     PInfo.piConfig.executeCmd.energyTypeD, cLast1, cLast2);
+          if (PInfo.piConfig.executeCmd.sensor > 64)
+          {
+            UString = String.Format(@"{0}XS;I,{1:D4},{2:D3}{3}{4}{5:X}{6}{7}1,S{8:D2},T{9}{10}{11}",
+                        cTop, IssueCount, CutInterval,
+                        Convert.ToChar((PInfo.piConfig.executeCmd.sensor / 5) - 10 + '0'),
+                        PInfo.piConfig.executeCmd.printMode, PInfo.piConfig.executeCmd.speed,
+                        PInfo.piConfig.executeCmd.ribon, PInfo.piConfig.executeCmd.rotation,
+                        PInfo.piConfig.executeCmd.energyTypeD,
+                        (PInfo.piConfig.executeCmd.sensor % 5) + 1, cLast1, cLast2);
+          }
+          else
+          {
+            UString = String.Format(@"{0}XS;I,{1:D4},{2:D3}{3}{4}{5:X}{6}{7}1,S{8:D2}{9}{10}",
+                       cTop, IssueCount, CutInterval,
+                       Convert.ToChar(PInfo.piConfig.executeCmd.sensor + '0'),
+                       PInfo.piConfig.executeCmd.printMode, PInfo.piConfig.executeCmd.speed,
+                       PInfo.piConfig.executeCmd.ribon, PInfo.piConfig.executeCmd.rotation,
+                       PInfo.piConfig.executeCmd.energyTypeD, cLast1, cLast2);
+          }
         }
         else
         {
@@ -1378,7 +1389,7 @@ namespace ZALDEFEN.BCP.Windows.Components
       }
       byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
-      pTrans.BlockSize += 12;
+      pTrans.BlockSize += UString.Length;
       return (true);
     }
 
@@ -1607,9 +1618,8 @@ namespace ZALDEFEN.BCP.Windows.Components
       }
       byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
-      // The buffer always advances by the five-digit maximum, even when the shorter form is
-      // written.
-      pTrans.BlockSize += 27;	// maxサイズ2+4+1+5+1+5+1+5+1+1=27
+      // The buffer advances by the length of the form written.
+      pTrans.BlockSize += UString.Length;
       return (true);
     }
 
@@ -1966,7 +1976,12 @@ namespace ZALDEFEN.BCP.Windows.Components
           {
             pFigure.SetGraphicType(m_GraphicType);
           }
-          pFigure.SetDataCommand(m_CtlCode, ref pTrans, ref Barset, ref pCom, GetCurrentEncoding());
+          if (!pFigure.SetDataCommand(m_CtlCode, ref pTrans, ref Barset, ref pCom, GetCurrentEncoding())
+              && pFigure.mFigMode != (int)Mode.BMP)
+          {
+            err = (long)MyError.COMMANDBUFOVER;
+            break;
+          }
         }
       }
       if (err != (long)MyError.NOERROR)
@@ -2129,32 +2144,32 @@ namespace ZALDEFEN.BCP.Windows.Components
 
         if (File.Exists(strPath))
         {
-          StreamReader sr = new StreamReader(strPath, enc);
-
-          string wk = "";
-          string sectionName = "";
-          while (!sr.EndOfStream)
+          using (StreamReader sr = new StreamReader(strPath, enc))
           {
-            wk = sr.ReadLine();
-            int iPos = wk.IndexOf('=');
-            if (iPos < 0)
+            string wk = "";
+            string sectionName = "";
+            while (!sr.EndOfStream)
             {
-              if (wk.Length > 0)
+              wk = sr.ReadLine();
+              int iPos = wk.IndexOf('=');
+              if (iPos < 0)
               {
-                // セクション行
-                if (wk.IndexOf('[') != -1)
-                  sectionName = wk.Substring(1, wk.Length - 2);
+                if (wk.Length > 0)
+                {
+                  // セクション行
+                  if (wk.IndexOf('[') != -1)
+                    sectionName = wk.Substring(1, wk.Length - 2);
+                }
+              }
+              else
+              {
+                // Each entry is stored as "Section_Key" with the raw text after the first '='. Later
+                // lines with the same name are stored too, but lookups return the first one.
+                key.Add(sectionName + "_" + wk.Substring(0, iPos));
+                param.Add(wk.Substring(iPos + 1, wk.Length - (iPos + 1)));
               }
             }
-            else
-            {
-              // Each entry is stored as "Section_Key" with the raw text after the first '='. Later
-              // lines with the same name are stored too, but lookups return the first one.
-              key.Add(sectionName + "_" + wk.Substring(0, iPos));
-              param.Add(wk.Substring(iPos + 1, wk.Length - (iPos + 1)));
-            }
           }
-          sr.Close();
 
           // A new load replaces the whole cache for that file type.
           if (strLower.IndexOf(".lfm") > 0 || strLower.IndexOf(".l90") > 0)

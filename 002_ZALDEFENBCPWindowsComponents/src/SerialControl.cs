@@ -57,7 +57,8 @@ namespace ZALDEFEN.BCP.Windows.Components {
 				fOpen = true;
 				return true;
 			} catch (Exception) {
-				// On failure fOpen stays unchanged and the port object may be left unopened.
+				// On failure fOpen stays unchanged and a port that did open is closed again.
+				if (SerialCtrl != null) SerialCtrl.Dispose();
 				return false;
 			}
 		}
@@ -97,8 +98,8 @@ namespace ZALDEFEN.BCP.Windows.Components {
 				fOpen = true;
 				return true;
 			} catch (Exception e) {
-				string ss = e.Message;
-
+				ErrorMessage = e.Message;
+				if (SerialCtrl != null) SerialCtrl.Dispose();
 				return false;
 			}
 		}
@@ -106,25 +107,24 @@ namespace ZALDEFEN.BCP.Windows.Components {
 		/// COM EVENT
 		/// ＜/summary＞
 		void BtPort_ErrorReceived(object sender, SerialErrorReceivedEventArgs e) {
-			// Nothing in this class clears this flag, so after any port error Send and Receive
-			// keep failing until a new object is used.
+			// The next Send or Receive fails once and clears the flag.
 			fError = true;
 		}
 		void BtPort_DataReceived(object sender, SerialDataReceivedEventArgs e) {
-			// Free space left in ReadBuf. When it is full, bytes stay in the port's own buffer
-			// until Receive drains ReadBuf and another DataReceived event fires.
-			int xMaxSize = ReadBufMaxSize - ReadBuf.Count;
-			if (xMaxSize <= 0) {
-				return;
-			}
-			if (SerialCtrl.BytesToRead <= 0) {
-				return;
-			}
-			// Reads only what fits, e.g. cap 4096 with 4000 queued reads at most 96 bytes.
-			int iLen = Math.Min(SerialCtrl.BytesToRead, xMaxSize);
-			byte[] r = new byte[iLen];
-			SerialCtrl.Read(r, 0, iLen);
 			lock (lockObj) {
+				// Free space left in ReadBuf. When it is full, bytes stay in the port's own buffer
+				// until Receive drains ReadBuf and reads them through this method.
+				int xMaxSize = ReadBufMaxSize - ReadBuf.Count;
+				if (xMaxSize <= 0) {
+					return;
+				}
+				if (SerialCtrl.BytesToRead <= 0) {
+					return;
+				}
+				// Reads only what fits, e.g. cap 4096 with 4000 queued reads at most 96 bytes.
+				int iLen = Math.Min(SerialCtrl.BytesToRead, xMaxSize);
+				byte[] r = new byte[iLen];
+				SerialCtrl.Read(r, 0, iLen);
 				ReadBuf.AddRange(r);
 			}
 		}
@@ -183,7 +183,7 @@ namespace ZALDEFEN.BCP.Windows.Components {
 		/// ＜/summary＞
 		public bool Send(Byte[] SendData, int iOffset, int iLength, int iTimeout = 0) {
 			if (!fOpen) return false;
-			if (fError) return false;
+			if (fError) { fError = false; return false; }
 
 			try {
 				// 送信
@@ -200,7 +200,7 @@ namespace ZALDEFEN.BCP.Windows.Components {
 		/// ＜/summary＞
 		public byte[] Receive(int iTimeout, int RecSize = 4096, bool fAllDataRec = false) {
 			if (!fOpen) return null;
-			if (fError) return null;
+			if (fError) { fError = false; return null; }
 
 			byte[] r = new byte[RecSize];
 
@@ -211,6 +211,8 @@ namespace ZALDEFEN.BCP.Windows.Components {
 				// Elapsed milliseconds since the call. With iTimeout of 0 or less the loop never
 				// runs and null is returned.
 				while ((System.DateTime.Now.Ticks - timeout) / TimeSpan.TicksPerMillisecond < iTimeout) {
+					// Bytes left in the port when ReadBuf was full raise no further event.
+					BtPort_DataReceived(SerialCtrl, null);
 					// Returns as soon as any bytes arrive, at most RecSize of them.
 					if (!fAllDataRec) {
 						int iPos = GetRececiveData(ref r, 0, RecSize);

@@ -176,7 +176,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                 else
                 {
                     // p[0] throws if field 14 is empty while field 13 is nonzero. The same holds
-                    // for cData with field 22 and for Back with field 5.
+                    // for cData with field 22.
                     iCheckDigit = p[0];
                 }
 
@@ -338,7 +338,7 @@ namespace ZALDEFEN.BCP.Windows.Components
             }
 
             p = Generate.GetOneFieldFromString(wData, 5);
-            Back = p[0];
+            Back = (p.Length == 0) ? 'B' : p[0];
             p = Generate.GetOneFieldFromString(wData, 8);
 
             try
@@ -1096,8 +1096,9 @@ namespace ZALDEFEN.BCP.Windows.Components
             #region 任意文字挿入
             if (cData != '\0')
             {
-                // The character is inserted at most twice, two and five digits from the right.
-                // Example: "123456" with '-' gives "1-234-56".
+                // The character is inserted at most twice, two and five characters from the
+                // right, the second counting the first. Example: "20261213" with '-' gives
+                // "2026-12-13".
                 for (j = 0; j < 2; j++)
                 {
                     i = m_szIssData2.Length;
@@ -1166,8 +1167,9 @@ namespace ZALDEFEN.BCP.Windows.Components
                     {
                         i = m_szIssData2.Length;
                         // n is the length of the point and its fraction, so grouping starts left
-                        // of the point. Example: "1234.56" gives "1,234.56".
-                        n = i - j + 1;
+                        // of the point; the point has moved right by the m commas already put in.
+                        // Example: "1234567.56" gives "1,234,567.56".
+                        n = i - (j + m) + 1;
                         i -= (3 + (m * 4) + n);
                         if (i <= 0)
                         {
