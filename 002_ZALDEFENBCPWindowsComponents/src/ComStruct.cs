@@ -427,7 +427,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 					i = CheckRecStatusEx3();
 					// -1 covers both unknown and unreadable codes. -2 (empty list) never ends the
 					// wait.
-					if( i == 40 || i == -1) {
+					if( i == (int)enumRpterTrblReq.RPTER_SENDING || i == -1) {
 						return true;
 					}
                     DellRecData();
@@ -449,7 +449,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				}
 				if (ObCountNow != ObCountBack) {
 					i = CheckRecStatusEx3();
-					if( i == 40 || i == -1) {
+					if( i == (int)enumRpterTrblReq.RPTER_SENDING || i == -1) {
 						break;
 					}
 					DellRecData();
@@ -506,7 +506,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				ObCountNow = ObCountBack;
 				while (ObCountNow != 0) {
 					i = CheckRecStatusEx3();
-					if( i == 41 || i == -1) {
+					if( i == (int)enumRpterTrblReq.RPTER_TRBLRECOVERYED || i == -1) {
 						return true;
 					}
 					DellRecData();
@@ -528,7 +528,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				}
 				if (ObCountNow != ObCountBack) {
 					i = CheckRecStatusEx3();
-					if( i == 41 || i == -1) {
+					if( i == (int)enumRpterTrblReq.RPTER_TRBLRECOVERYED || i == -1) {
 						break;
 					}
 					DellRecData();
@@ -629,7 +629,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 		    //Port type check
 		    if (string.IsNullOrEmpty(lpszParam)){
-		        Result = 0x800A0834;
+		        Result = (long)enumErrorCode.ERR_PORTSETTING;
 		        return false;
 		    }
 
@@ -640,23 +640,23 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 0:         //Com port
                 {
                     if (param.Length < 5) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,3);
                     if (portName != "COM") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
-                    if (iIssMode == 1) {
+                    if (iIssMode == (int)enumIssMode.ns_ScanIssMode) {
                         if (!ConnectUnSyncCom(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
                     else {
                         if (!ConnectSyncCom(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
@@ -665,17 +665,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 1:     //Driver
                 {
                     if (param.Length < 5) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,4);
                     if (portName != "DRV:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(4, param.Length - 4);
                     if (!ConnectDrv(portName)) {
-                        Result = 0x800A03E8;
+                        Result = (long)enumErrorCode.ERR_OPENPORT;
                         return false;
                     }
                 }
@@ -683,17 +683,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 2:     //file
                 {
                     if (param.Length < 6) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,5);
                     if (portName != "FILE:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(5, param.Length - 5);
                     if (!ConnectFile(portName)) {
-                        Result = 0x800A03E8;
+                        Result = (long)enumErrorCode.ERR_OPENPORT;
                         return false;
                     }
                 }
@@ -701,23 +701,23 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 3://socket
                 {
                     if (param.Length < 7) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,4);
                     if (portName != "TCP:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
-                    if (iIssMode == 1) {
+                    if (iIssMode == (int)enumIssMode.ns_ScanIssMode) {
                         if (!ConnectUnSyncSocket(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
                     else {
                         if (!ConnectSyncSocket(lpszParam)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             return false;
                         }
                     }
@@ -726,18 +726,18 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 4://usb
                 {
                     if (param.Length < 4) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,4);
 
                     if (portName != "USB:") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     usbDevice = new UsbControl();
                     if (UsbDeviceName == null || !ConnectUSBDevice(UsbDeviceName)) {
-                        Result = 0x800A03E8;
+                        Result = (long)enumErrorCode.ERR_OPENPORT;
                         usbDevice = null;
                         return false;
                     }
@@ -746,12 +746,12 @@ namespace ZALDEFEN.BCP.Windows.Components
                 case 5://BT
                 {
                     if (param.Length < 14) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     portName = param.Substring(0,13);
                     if (portName != "Bluetooth:COM") {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                     try {
@@ -759,24 +759,24 @@ namespace ZALDEFEN.BCP.Windows.Components
                         // number is caught below as a format error.
                         int ComNumber = int.Parse(param.Substring(13));
                         if (ComNumber < 1 || ComNumber > 99) {
-                            Result = 0x800A0834;
+                            Result = (long)enumErrorCode.ERR_PORTSETTING;
                             return false;
                         }
                         SerialDevice = new SerialControl();
                         if (!ConnetBTDevice("COM" + ComNumber)) {
-                            Result = 0x800A03E8;
+                            Result = (long)enumErrorCode.ERR_OPENPORT;
                             SerialDevice = null;
                             return false;
                         }
                     }catch (Exception) {
-                        Result = 0x800A0834;
+                        Result = (long)enumErrorCode.ERR_PORTSETTING;
                         return false;
                     }
                 }
                     break;
                 default: //Error
                 {
-                    Result = 0x800A03E8;
+                    Result = (long)enumErrorCode.ERR_OPENPORT;
                     return false;
                 }
             }
@@ -790,7 +790,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				RecDataLength = 0;
 			}
 			DeviceNumber = -1;
-			iIssMode = 0;
+			iIssMode = (int)enumIssMode.ns_IssMode;
 			lock(TransBlockLock) {
 				if (pCurrentBlock != null) {
 					pCurrentBlock = null;
@@ -813,7 +813,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		private bool ConnectFile(string lpszParam)
 		{
 			if ((hCom = Win32.CreateFile(lpszParam,
-						(Win32.FileDesiredAccess)(Win32.FileDesiredAccess.GENERIC_READ | Win32.FileDesiredAccess.GENERIC_WRITE),
+						Win32.FileDesiredAccess.GENERIC_READ | Win32.FileDesiredAccess.GENERIC_WRITE,
 						0, 0,
 						(BarSet.FileOption == 0) ? Win32.FileCreationDisposition.CREATE_ALWAYS
 												:Win32.FileCreationDisposition.OPEN_ALWAYS,
@@ -1078,9 +1078,9 @@ namespace ZALDEFEN.BCP.Windows.Components
 			return ThreadStatus;
 		}
 
-		protected void SetSleep(bool iStatus)
+		protected void SetSleep(bool bSleep)
 		{
-			ThreadSleep = iStatus;
+			ThreadSleep = bSleep;
 		}
 
 		public void ListClear()
@@ -1096,7 +1096,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			Win32.COMMTIMEOUTS ct = new Win32.COMMTIMEOUTS();
 			uint dwErrors = 0;
 			Win32.COMSTAT ComStat = new Win32.COMSTAT();
-			uint iInitialOutBufferSize = 0;
+			uint iNoXonXoff = 0;
 			int nPos;
 
 			// Example: "COM1:9600,n,8,1" opens \\.\COM1 with settings "9600,n,8,1". A colon before
@@ -1112,11 +1112,11 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 			nPos = szCmdTmp.IndexOf('/');
 			if (nPos > 0) {
-				iInitialOutBufferSize = 1;
+				iNoXonXoff = 1;
 				szCmdTmp = szCmdTmp.Substring(0,nPos);
 			}
 			if ((hCom = Win32.CreateFile(szPortTmp,
-							(Win32.FileDesiredAccess)(Win32.FileDesiredAccess.GENERIC_READ | Win32.FileDesiredAccess.GENERIC_WRITE),
+							Win32.FileDesiredAccess.GENERIC_READ | Win32.FileDesiredAccess.GENERIC_WRITE,
 							0, 0, Win32.FileCreationDisposition.OPEN_EXISTING,
 							Win32.FileFlagsAndAttributes.FILE_FLAG_OVERLAPPED | Win32.FileFlagsAndAttributes.FILE_ATTRIBUTE_NORMAL,
 							0)) == -1 ) {
@@ -1160,7 +1160,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 			dcb.flags &= ~(uint)0xA00;
 
-			if (iInitialOutBufferSize == 1) {
+			if (iNoXonXoff == 1) {
 				if (RtsEnabled == 1) {
 					dcb.flags |= 0x0F;
 				}
@@ -1173,10 +1173,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				dcb.flags |= 0x103;
 			}
 
-			Win32.DCB tmpDcb = dcb;
-			Win32.DCB tmpDcb1 = dcb;
-			int XoiLevel = 100;
-			tmpDcb.XonLim = tmpDcb1.XoffLim = (ushort)XoiLevel;
+			dcb.XonLim = dcb.XoffLim = 100;
 
 			dcb.flags &= ~(uint)0x3000;
 			dcb.flags |= 0x1000;
@@ -1284,7 +1281,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			Win32.COMMTIMEOUTS ct = new Win32.COMMTIMEOUTS();
 			uint dwErrors = 0;
 			Win32.COMSTAT ComStat = new Win32.COMSTAT();
-			uint iInitialOutBufferSize = 0;
+			uint iNoXonXoff = 0;
 			int nPos;
 
 		    nPos = lpszParam.IndexOf(':');
@@ -1297,11 +1294,11 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 			nPos = szCmdTmp.IndexOf('/');
 			if (nPos > 0) {
-				iInitialOutBufferSize = 1;
+				iNoXonXoff = 1;
 				szCmdTmp = szCmdTmp.Substring(0,nPos);
 			}
 			if ((hCom = Win32.CreateFile(szPortTmp,
-						(Win32.FileDesiredAccess)(Win32.FileDesiredAccess.GENERIC_READ | Win32.FileDesiredAccess.GENERIC_WRITE),
+						Win32.FileDesiredAccess.GENERIC_READ | Win32.FileDesiredAccess.GENERIC_WRITE,
 						0, 0, Win32.FileCreationDisposition.OPEN_EXISTING,
 						Win32.FileFlagsAndAttributes.FILE_FLAG_OVERLAPPED | Win32.FileFlagsAndAttributes.FILE_ATTRIBUTE_NORMAL,
 							0)) == -1 ) {
@@ -1340,7 +1337,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 			dcb.flags &= ~(uint)0xA00;
 
-			if (iInitialOutBufferSize == 1) {
+			if (iNoXonXoff == 1) {
 				if (RtsEnabled == 1) {
 					dcb.flags |= 0x0F;
 				}
@@ -1353,10 +1350,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				dcb.flags |= 0x103;
 			}
 
-			Win32.DCB tmpDcb = dcb;
-			Win32.DCB tmpDcb1 = dcb;
-			int XoiLevel = 100;
-			tmpDcb.XonLim = tmpDcb1.XoffLim = (ushort)XoiLevel;
+			dcb.XonLim = dcb.XoffLim = 100;
 
 			if (RtsEnabled == 1) {
 				dcb.flags &= ~(uint)0x30;
@@ -1558,9 +1552,9 @@ namespace ZALDEFEN.BCP.Windows.Components
 				// both modes leave iStatus at -2.
 				if (SendTimeOutCount > 60000*10) {
 					iStatus = -2;
-					if (iIssMode == 1) {
+					if (iIssMode == (int)enumIssMode.ns_ScanIssMode) {
 						RecObject pRecObj = new RecObject();
-						pRecObj.SetRecDataEx(0x800A03EB, null, 0);
+						pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_SEND_TIMEOUT, null, 0);
 						AddRecData(pRecObj);
 						SendTimeOutCount = 0;
 					}
@@ -1764,7 +1758,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
 			lock( RecBufferLock ) {
                 //受信バッファサイズを決定
-				uint dwSize = (uint)Math.Min((Convert.ToInt32(4096) - RecDataLength), Convert.ToInt32(4096));
+				uint dwSize = (uint)Math.Min(4096 - RecDataLength, 4096);
 				if (dwSize != 0) {
 					Win32.ResetEvent(Marshal.ReadIntPtr(polRead, 16).ToInt32());
 
@@ -1809,7 +1803,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		        return true;
 		    }
 
-		    var placeHolder = default(string);
+		    string szStatus = null;
 		    // With iIssMode 99, received text is left unparsed in RecBuffer, where
 		    // GetAndRemoveReceiveBuffer can read it.
 		    if (iIssMode != 99)
@@ -1850,7 +1844,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 									&& ret[11] == '\r'   && ret[12] == '\n') {
                                         //正しい伝文ならば、バッファに伝文を追加して、データバッファから抜き取る
 										RecObject pRecObj = new RecObject();
-										pRecObj.SetRecDataEx(0x800A044E, ret, 13);
+										pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_NOTREADY, ret, 13);
 										AddRecData(pRecObj);
 										RemoveReceiveBuffer( index-1, 13 );
 										continue;
@@ -1869,25 +1863,25 @@ namespace ZALDEFEN.BCP.Windows.Components
 							if (ret[0] >= '0' && ret[0] <= '9') {
 								if ((ret[1] >= '0' && ret[1] <= '9') || (ret[0] == '0' && ret[1] >= 'A' && ret[1] <= 'F' ) ) {
 									if (RecBuffer[index +4] >=  1 && RecBuffer[index +4] <= 5) {
-										ConvertStatus(ret, ref placeHolder, 0);
+										ConvertStatus(ret, ref szStatus, 0);
 										// The converted code is padded to the 13-character length
 										// of full frames, with the code at positions 2 and 3.
 										// Example: byte 0x0A gives "0A", which converts to "36"
 										// and pads to "0036000000000".
-										placeHolder = string.Format("00{0}000000000", placeHolder);
+										szStatus = string.Format("00{0}000000000", szStatus);
 
 									} else{
-										placeHolder = "";
+										szStatus = "";
 									}
 								} else{
-									placeHolder = "";
+									szStatus = "";
 								}
 							} else{
-								placeHolder = "";
+								szStatus = "";
 							}
-							if (placeHolder != "") {
+							if (szStatus != "") {
 								RecObject pRecObj = new RecObject();
-								pRecObj.SetRecDataEx(0x800A044E, placeHolder, 13);
+								pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_NOTREADY, szStatus, 13);
 								AddRecData(pRecObj);
 								RemoveReceiveBuffer( index, 5 );
 								continue;
@@ -1994,7 +1988,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		/// <summary>
 		/// Removes and reads the head reply. Codes in the list return 0, any other code is returned
 		/// as is, and text whose first two characters are not a number returns -1. With no reply,
-		/// Result becomes 0x800A044D and -1 is returned, the same value as an unreadable reply, so
+		/// Result becomes ERR_RESPONSE and -1 is returned, the same value as an unreadable reply, so
 		/// only Result tells the two apart.
 		/// </summary>
 		public int CheckRecStatus(ref string PrinterStatus, ref long Result)
@@ -2009,7 +2003,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				if (PrinterStatus != null) {
 					PrinterStatus = sBuffer;
 				}
-				Result = 0x800A044D;				//センサ情報無し
+				Result = (long)enumErrorCode.ERR_RESPONSE;				//センサ情報無し
 				return -1;
 			}
 			pHead.GetRecData(ref sBuffer);
@@ -2040,14 +2034,14 @@ namespace ZALDEFEN.BCP.Windows.Components
 					if (PrinterStatus != null) {
 						PrinterStatus = sBuffer;
 					}
-					Result = 0x800A044E;
+					Result = (long)enumErrorCode.ERR_NOTREADY;
 					mExist = 0;
 					break;
 				default:
 					if (PrinterStatus != null) {
 						PrinterStatus = sBuffer;
 					}
-					Result = 0x800A044E;
+					Result = (long)enumErrorCode.ERR_NOTREADY;
 					mExist = nWord;
 					break;
 			}
@@ -2061,17 +2055,17 @@ namespace ZALDEFEN.BCP.Windows.Components
 		/// </summary>
 		public bool CheckDeviceActive() {
 			bool ret = true;
-			uint dwEvtMask = 0;
+			uint dwModemStatus = 0;
 	        //Device type
 		    lock (TransBlockLock) {
 				if( DeviceNumber == 0 ){
-					if (!Win32.GetCommModemStatus(hCom, ref dwEvtMask))
+					if (!Win32.GetCommModemStatus(hCom, ref dwModemStatus))
 					{
 						iStatus = -1;
 						return false;
 					}
-                	if((dwEvtMask & 0x10) == 0 &&
-						(dwEvtMask & 0x20) == 0 &&
+                	if((dwModemStatus & 0x10) == 0 &&
+						(dwModemStatus & 0x20) == 0 &&
 						(RtsEnabled == 1)){
 							ret = false;
 							iStatus = -7;
@@ -2256,19 +2250,19 @@ namespace ZALDEFEN.BCP.Windows.Components
 		}
 
 		public void SetTimeOutObject() {
-			if (iIssMode == 1)
+			if (iIssMode == (int)enumIssMode.ns_ScanIssMode)
 			{
 				RecObject pRecObj = new RecObject();
-				pRecObj.SetRecDataEx(0x800A03EB, null, 0);
+				pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_SEND_TIMEOUT, null, 0);
 				AddRecData(pRecObj);
 				SendTimeOutCount = 0;
 			}
 		}
 
 		public void SetNoActiveObject() {
-			if (iIssMode == 1) {
+			if (iIssMode == (int)enumIssMode.ns_ScanIssMode) {
 				RecObject pRecObj = new RecObject();
-				pRecObj.SetRecDataEx(0x800A044D, null, 0);
+				pRecObj.SetRecDataEx((uint)enumErrorCode.ERR_RESPONSE, null, 0);
 				AddRecData(pRecObj);
 				SendTimeOutCount = 0;
 			}
@@ -2302,7 +2296,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				if (!result) {
 					return false;
 				}
-				if (iIssMode == 1) {
+				if (iIssMode == (int)enumIssMode.ns_ScanIssMode) {
 					m_pThread = new System.Threading.Thread(new ThreadStart(USBUnSyncWatchProc1));
 				}
 				else {
@@ -2331,7 +2325,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 				if (!result) {
 					return false;
 				}
-				if (iIssMode == 1) {
+				if (iIssMode == (int)enumIssMode.ns_ScanIssMode) {
 					m_pThread = new System.Threading.Thread(new ThreadStart(BTUnSyncWatchProc1));
 				}
 				else {
@@ -2647,7 +2641,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		private bool ReceiveUSBData() {
 			byte[] tmpBuffer;
 
-			int dwSize = Math.Min( Convert.ToInt32( 4096 ) - RecDataLength, Convert.ToInt32(4096) );
+			int dwSize = Math.Min( 4096 - RecDataLength, 4096 );
 			if ( dwSize != 0 )
 			{
 				/* 受信データ取得 */
@@ -2682,7 +2676,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 		private bool ReceiveBTData() {
 			byte[] tmpBuffer;
 
-			int dwSize = Math.Min( Convert.ToInt32( 4096 ) - RecDataLength, Convert.ToInt32(4096) );
+			int dwSize = Math.Min( 4096 - RecDataLength, 4096 );
 			if ( dwSize != 0 )
 			{
 				/* 受信データ取得 */
@@ -2719,7 +2713,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			int result;
 			byte[] RecBuf = new byte[5000];
 
-			uint dwSize = (uint)Math.Min(Convert.ToInt32( 4096 ) - RecDataLength,Convert.ToInt32( 4096 ) );
+			uint dwSize = (uint)Math.Min(4096 - RecDataLength,4096 );
 			if( dwSize != 0 ) {
 				try {
 					mtxSocket.WaitOne();
