@@ -618,8 +618,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
     public void SetPrintMode(char cMode)
     {
-      String pMode = cMode.ToString();
-      PInfo.piConfig.executeCmd.printMode = pMode;
+      PInfo.piConfig.executeCmd.printMode = cMode.ToString();
     }
 
     public void SetPrintSpeed(int iSpeed)
@@ -749,55 +748,55 @@ namespace ZALDEFEN.BCP.Windows.Components
         // stop the load.
         switch (gnoInt)
         {
-          case 0:
+          case (int)Mode.TEXT:
             pFigure = new Text(m_CurrencySymbol);
             break;													//文字クラスﾎﾟｲﾝ
-          case 1:
+          case (int)Mode.LINE:
             pFigure = new Line();
             break;													//ラインクラスﾎﾟｲﾝ
-          case 2:
+          case (int)Mode.RECT:
             pFigure = new Rect();
             break;												//矩形クラスﾎﾟｲﾝ
-          case 3:
+          case (int)Mode.ROUNDRECT:
             pFigure = new RoundRect();
             break;												//角丸矩形クラスﾎﾟｲﾝ
-          case 4:
+          case (int)Mode.CIRCLE:
             pFigure = new Circle();
             break;													//円形クラスﾎﾟｲﾝ
-          case 5:
+          case (int)Mode.BARCODE:
             pFigure = new Barcode();
             break;												//バーコードクラスﾎﾟｲﾝ
-          case 6:
+          case (int)Mode.BMP:
             pFigure = new Graphic();
             break;												//ビットマップクラスﾎﾟｲﾝ
-          case 7:
+          case (int)Mode.POLYGON:
             pFigure = new Polygon();
             break;													//多角形クラスﾎﾟｲﾝ
-          case 8:
+          case (int)Mode.DATACODE:
             pFigure = new DataCode();
             break;													//マトリックス2次元コードポインタ
-          case 9:
+          case (int)Mode.PDF417:
             pFigure = new Pdf417();
             break;													//PDF417　2次元コードポインタ
-          case 10:
+          case (int)Mode.QRCODE:
             pFigure = new QRCode();
             break;													//QR　2次元コードポインタ
-          case 11:
+          case (int)Mode.POSTCODE:
             pFigure = new PostCode();
             break;													//POST　2次元コードポインタ
-          case 12:
+          case (int)Mode.MAXICODE:
             pFigure = new MaxiCode();
             break;													//MAXI　2次元コードポインタ
-          case 13:
+          case (int)Mode.FREEGAIJI:
             pFigure = new FreeGaiji();
             break;												//外字出力コードポインタ
-          case 15:
+          case (int)Mode.RSS14:
             pFigure = new Rss14();
             break;													// RSS14バーコードクラスポインタ
-          case 16:
+          case (int)Mode.AZTEC:
             pFigure = new Aztec();
             break;													// Aztecコードクラスポインタ
-          case 20:
+          case (int)Mode.RFID:
             pFigure = new Rfid();
             break;													// RFID
           default:
@@ -984,8 +983,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     /// <returns>取得数</returns>
     public int GetNumFigure()
     {
-      int wd = mObArray.Count;
-      return (wd);
+      return (mObArray.Count);
     }
 
     /// <summary>
@@ -1068,11 +1066,10 @@ namespace ZALDEFEN.BCP.Windows.Components
                                               "BARFILL",											// キー名
                                               0,											// 初期値
                                               lpszPathName);								// ファイル名
-      String tmpBarCheck = Generate.GetPrivateProfileString("BARCODE",						// セクション
-                                                            "CHECKBAR",							// キー名
-                                                            "",									// 初期値
-                                                            lpszPathName);// ファイル名
-      BarCheck = tmpBarCheck;
+      BarCheck = Generate.GetPrivateProfileString("BARCODE",						// セクション
+                                                  "CHECKBAR",							// キー名
+                                                  "",									// 初期値
+                                                  lpszPathName);// ファイル名
     }
 
 
@@ -1126,8 +1123,6 @@ namespace ZALDEFEN.BCP.Windows.Components
     /// <returns>設定結果</returns>
     public bool SetObjDataEx(String lpField, String szData, out long Result)
     {
-      bool rc = false;
-      Result = (long)MyError.NOTEXISTOBJECT; // 指定したオブジェクトが見つからない
       // Result starts at 0. It becomes NOTEXISTOBJECT only if no figure accepts the data and no
       // bitmap path check failed.
       Result = 0;
@@ -1149,7 +1144,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             if (!Generate.CheckBitmapFilePath(m_strPathName, ref szData))
             {
               Result = (long)MyError.GRAPHICNONE;
-              OK = rc | OK;
               continue;
             }
           }
@@ -1176,7 +1170,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}HD001,A{1}{2}",
                                      cTop, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 10 equals the length of ESC "HD001,A" LF NUL in ESC mode (1 + 7 + 2). The brace
       // mode has the same length, because cTop, cLast1 and cLast2 are each one character.
@@ -1194,7 +1188,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}{1}{2}WR{3}{4}",
                                      cLast1, cLast2, cTop, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 7 is the length of terminator, ESC "WR", terminator: 2 + 1 + 2 + 2. The leading
       // terminator closes any command the printer has only partly received.
@@ -1212,7 +1206,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}WS{1}{2}",
                                      cTop, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 5 is one start character, the two letters "WS" and two terminator characters.
       pTrans.BlockSize += 5;
@@ -1350,7 +1344,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                      cLast1, cLast2);
         }
       }
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The buffer advances by the real string length because the issue string changes length with
       // the branch taken and the digits of the fields.
@@ -1387,7 +1381,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                    PInfo.piConfig.executeCmd.printMode, PInfo.piConfig.executeCmd.speed,
                    PInfo.piConfig.executeCmd.ribon, cLast1, cLast2);
       }
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       pTrans.BlockSize += UString.Length;
       return (true);
@@ -1403,7 +1397,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}IB{1}{2}",
                                      cTop, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 5 is one start character, the two letters "IB" and two terminator characters.
       pTrans.BlockSize += 5;
@@ -1422,7 +1416,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}U1;{1:D4}{2}{3}",
                                      cTop, FeedCount, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 10 is the start character, "U1;", four digits and the terminator. It holds only
       // while FeedCount fits in four digits (0 to 9999).
@@ -1442,7 +1436,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}U2;{1:D4}{2}{3}",
                                      cTop, FeedCount, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 10 is the start character, "U2;", four digits and the terminator, so FeedCount
       // must stay within 0 to 9999.
@@ -1479,7 +1473,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                                 PInfo.piConfig.LabelSize.Pitch - PInfo.piConfig.LabelSize.Gap,		// ラベル紙の長さ
                                 cLast1, cLast2);
       }
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The buffer advances by the real length because the four-digit and five-digit forms differ.
       pTrans.BlockSize += UString.Length;
@@ -1504,11 +1498,11 @@ namespace ZALDEFEN.BCP.Windows.Components
                                      PInfo.piConfig.PosAdjust.StopPos < 0 ? '-' : '+',
                                      Math.Abs(PInfo.piConfig.PosAdjust.StopPos), cLast1, cLast2);
 
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 19 is ESC "AX;" plus ±ddd, ±ddd, ±dd and the terminator (1 + 3 + 4 + 1 + 4 + 1 +
       // 3 + 2). The sign is written separately from the absolute value, so -5 becomes "-005".
-      pTrans.BlockSize += 19;
+      pTrans.BlockSize += (int)TSIZE.POSADJ;
       return (true);
     }
 
@@ -1526,10 +1520,10 @@ namespace ZALDEFEN.BCP.Windows.Components
         String UString = String.Format(@"{0}AY;{1}{2:D2},1{3}{4}",
                                        cTop, PInfo.piConfig.DensAdjust.Direct < 0 ? '-' : '+',
                                        Math.Abs(PInfo.piConfig.DensAdjust.Direct), cLast1, cLast2);
-        byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+        byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
         Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize,
                         tmpBuf.Length);
-        pTrans.BlockSize += 11;
+        pTrans.BlockSize += (int)TSIZE.DENSADJ;
         // When iErrType is 1 only the direct line is written. CreateSendData and CreateSaveData
         // reserve one block or two to match this.
         if (iErrType != 1)
@@ -1537,10 +1531,10 @@ namespace ZALDEFEN.BCP.Windows.Components
           UString = String.Format(@"{0}AY;{1}{2:D2},0{3}{4}",
                                   cTop, PInfo.piConfig.DensAdjust.Trans < 0 ? '-' : '+',
                                   Math.Abs(PInfo.piConfig.DensAdjust.Trans), cLast1, cLast2);
-          tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+          tmpBuf = Generate.StrToBytes(UString, UString.Length);
           Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize,
                           tmpBuf.Length);
-          pTrans.BlockSize += 11;
+          pTrans.BlockSize += (int)TSIZE.DENSADJ;
         }
       }
       else
@@ -1550,20 +1544,20 @@ namespace ZALDEFEN.BCP.Windows.Components
                                        cTop, PInfo.piConfig.DensAdjust.Direct < 0 ? '-' : '+',
                                        Math.Abs(PInfo.piConfig.DensAdjust.Direct),
                                        Math.Abs(PInfo.piConfig.DensAdjust.Head), cLast1, cLast2);
-        byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+        byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
         Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize,
                         tmpBuf.Length);
-        pTrans.BlockSize += 13;
+        pTrans.BlockSize += (int)TSIZE.HDENSADJ;
         if (iErrType != 1)
         {
           UString = String.Format(@"{0}AY;{1}{2:D2},0,{3}{4}{5}",
                                   cTop, PInfo.piConfig.DensAdjust.Trans < 0 ? '-' : '+',
                                   Math.Abs(PInfo.piConfig.DensAdjust.Trans),
                                   Math.Abs(PInfo.piConfig.DensAdjust.Head), cLast1, cLast2);
-          tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+          tmpBuf = Generate.StrToBytes(UString, UString.Length);
           Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize,
                           tmpBuf.Length);
-          pTrans.BlockSize += 13;
+          pTrans.BlockSize += (int)TSIZE.HDENSADJ;
         }
         // The head density value is sent only once. The flag is cleared so that the next density
         // command uses the short form again until SetHeadAdjustFlg sets it.
@@ -1582,10 +1576,10 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       String UString = String.Format(@"{0}C{1}{2}",
                                      cTop, cLast1, cLast2);
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The fixed 4 is the start character, "C" and the two terminator characters.
-      pTrans.BlockSize += 4;
+      pTrans.BlockSize += (int)TSIZE.CLRIMAGE;
       return (true);
     }
 
@@ -1616,7 +1610,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                                 cTop, pRect.Left, pRect.Top, pRect.Right, pRect.Bottom,
                                 (ClrMode ? 'B' : 'A'), cLast1, cLast2);
       }
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
       Buffer.BlockCopy(tmpBuf, 0, pTrans.pBlock, pTrans.BlockSize, tmpBuf.Length);
       // The buffer advances by the length of the form written.
       pTrans.BlockSize += UString.Length;
@@ -1695,7 +1689,7 @@ namespace ZALDEFEN.BCP.Windows.Components
       bool bStatus = true;
       // bStatus stays true only if label size, position and density adjustments had all been sent
       // before this call. When it is true, insert slot 1 is skipped.
-      bStatus = (bool)(PInfo.piConfig.GetLabelSizeSendState() && bStatus);
+      bStatus = PInfo.piConfig.GetLabelSizeSendState() && bStatus;
 
       bool bLabelSizeSendState = PInfo.piConfig.GetLabelSizeSendState();
       int insertPosition = 0;
@@ -1724,7 +1718,7 @@ namespace ZALDEFEN.BCP.Windows.Components
         // ラベルサイズコマンド
         if (!PInfo.piConfig.GetLabelSizeSendState())
         {
-          if ((pTrans = pCom.GetTransBlock(20)) == null)
+          if ((pTrans = pCom.GetTransBlock((int)TSIZE.LABELSIZEA)) == null)
           {
             // トランスブロックが取れなかった
             err = (long)MyError.COMMANDBUFOVER;
@@ -1739,7 +1733,7 @@ namespace ZALDEFEN.BCP.Windows.Components
       // read here.
       insertPosition++;
 
-      bStatus = (bool)(PInfo.piConfig.GetPosAdjSendState() && bStatus);
+      bStatus = PInfo.piConfig.GetPosAdjSendState() && bStatus;
       if (!PInfo.piConfig.GetPosAdjSendState())
       {
         // 位置微調整コマンド
@@ -1753,7 +1747,7 @@ namespace ZALDEFEN.BCP.Windows.Components
         PInfo.piConfig.SetPosAdjSendState(true);
       }
 
-      bStatus = (bool)(PInfo.piConfig.GetDensAdjSendState() && bStatus);
+      bStatus = PInfo.piConfig.GetDensAdjSendState() && bStatus;
       if (!PInfo.piConfig.GetDensAdjSendState())
       {
         // 濃度調整コマンド
@@ -2099,12 +2093,12 @@ namespace ZALDEFEN.BCP.Windows.Components
 
     internal Int32 GetPrivateProfileInt(string AppName, string KeyName, Int32 Default, string FileName)
     {
-      String def = GetPrivateProfileString(AppName, KeyName, Convert.ToString(Default), FileName);
+      String value = GetPrivateProfileString(AppName, KeyName, Convert.ToString(Default), FileName);
       try
       {
         // A value that is not a plain number returns the default, the same as when the key is
         // missing.
-        return Convert.ToInt32(def);
+        return Convert.ToInt32(value);
       }
       catch (FormatException)
       {
@@ -2234,7 +2228,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     {
       string RetV = strDefault;
 
-      int keyromber = -1;
+      int keyIndex = -1;
       ArrayList key = null;
       ArrayList param = null;
 
@@ -2254,10 +2248,10 @@ namespace ZALDEFEN.BCP.Windows.Components
       string strKeytitle = strSection + "_" + strKey;
       try
       {
-        keyromber = key.IndexOf(strKeytitle);
-        if (keyromber >= 0)
+        keyIndex = key.IndexOf(strKeytitle);
+        if (keyIndex >= 0)
         {
-          RetV = (string)param[keyromber];
+          RetV = (string)param[keyIndex];
         }
       }
       catch (Exception)
@@ -2276,7 +2270,7 @@ namespace ZALDEFEN.BCP.Windows.Components
     /// <returns>結果</returns>
     internal bool SetKeyNametoArray(string strSection, string strKey, string strValue, string strPath)
     {
-      int keyromber = -1;
+      int keyIndex = -1;
       ArrayList key;
       ArrayList param;
 
@@ -2300,10 +2294,10 @@ namespace ZALDEFEN.BCP.Windows.Components
       {
         // An existing key is overwritten in place and a new key is added at the end. The change
         // stays in memory and the file is not written.
-        keyromber = key.IndexOf(strKeytitle);
-        if (keyromber >= 0)
+        keyIndex = key.IndexOf(strKeytitle);
+        if (keyIndex >= 0)
         {
-          param[keyromber] = strValue;
+          param[keyIndex] = strValue;
         }
         else
         {
@@ -2335,7 +2329,7 @@ namespace ZALDEFEN.BCP.Windows.Components
             codePage = 932;
             Encoding sample = Encoding.GetEncoding(codePage);
           }
-          catch { codePage = 850; };
+          catch { codePage = 850; }
           break;
 
         case 1:		// UTF-8
@@ -2452,7 +2446,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                       cLast1, cLast2);
       // The space requested equals the real byte count, because the values written vary in digit
       // count.
-      byte[] tmpBuf = Generate.StrToBytes(UString, (int)UString.Length);
+      byte[] tmpBuf = Generate.StrToBytes(UString, UString.Length);
 
       // 送信ﾊﾞｯﾌｧ管理構造体に空きがあるか確認
       if ((pTrans = pCom.GetTransBlock(tmpBuf.Length)) == null)
