@@ -69,8 +69,6 @@ namespace ZALDEFEN.BCP.Windows.Components
         // ファイルをロードする。
         public virtual bool LoadFigure(int iCnt, string lpszPathName)
         {
-            iCnt.ToString();
-
             string tmp = m_ObjectData;
             if (tmp.Length == 0)
                 return false;
@@ -352,7 +350,6 @@ namespace ZALDEFEN.BCP.Windows.Components
         {
             // Each CR LF pair becomes the four characters ">M>J", so "A", CR, LF, "B" turns into
             // "A>M>JB".
-            m_szIssData2 = m_szIssData2.Replace("\r\n", ">M>J");
             m_szIssData2 = m_szIssData2.Replace("\r\n", ">M>J");
         }
         // \n を \r\n にする

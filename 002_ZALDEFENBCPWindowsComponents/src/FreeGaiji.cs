@@ -114,37 +114,37 @@ namespace ZALDEFEN.BCP.Windows.Components
 				field = Generate.GetOneFieldFromString(szFigData,10);
 				try{ZeroSup = Convert.ToInt32(field);}catch(FormatException){ZeroSup=0;}
 				
-				int 区切り文字挿入指定=0;
+				int iOptionFlag=0;
 
 				field = Generate.GetOneFieldFromString(szFigData,11);
-				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
+				try{iOptionFlag = Convert.ToInt32(field);}catch(FormatException){iOptionFlag=0;}
 				field = Generate.GetOneFieldFromString(szFigData,12);
 				// Each option is a flag/value pair. The value is used only when its flag field
 				// parses to nonzero.
-				iCheckDigit = (区切り文字挿入指定 == 0) ? '\0' : field[0];//==0:NULL
+				iCheckDigit = (iOptionFlag == 0) ? '\0' : field[0];//==0:NULL
 
 				field = Generate.GetOneFieldFromString(szFigData,13);
-				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
+				try{iOptionFlag = Convert.ToInt32(field);}catch(FormatException){iOptionFlag=0;}
 				field = Generate.GetOneFieldFromString(szFigData,14);
-				try{Increment = (区切り文字挿入指定 == 0) ? 0 : Convert.ToInt32(field);}catch(FormatException){Increment=0;}//==0:NULL
+				try{Increment = (iOptionFlag == 0) ? 0 : Convert.ToInt32(field);}catch(FormatException){Increment=0;}//==0:NULL
 				field = Generate.GetOneFieldFromString(szFigData,15);
-				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
+				try{iOptionFlag = Convert.ToInt32(field);}catch(FormatException){iOptionFlag=0;}
 				field = Generate.GetOneFieldFromString(szFigData,16);
-				try{iDecimal = (区切り文字挿入指定 == 0) ? 0 : Convert.ToInt32(field);}catch(FormatException){iDecimal=0;}//==0:NULL
+				try{iDecimal = (iOptionFlag == 0) ? 0 : Convert.ToInt32(field);}catch(FormatException){iDecimal=0;}//==0:NULL
 				field = Generate.GetOneFieldFromString(szFigData,17);
-				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
+				try{iOptionFlag = Convert.ToInt32(field);}catch(FormatException){iOptionFlag=0;}
 				// A set flag fixes the separator spacing at 3 digits. The value itself is not read
 				// from the file.
-				iDelimita = (区切り文字挿入指定 == 0) ? 0 : 3;//==0:NULL
+				iDelimita = (iOptionFlag == 0) ? 0 : 3;//==0:NULL
 				field = Generate.GetOneFieldFromString(szFigData,18);
-				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
+				try{iOptionFlag = Convert.ToInt32(field);}catch(FormatException){iOptionFlag=0;}
 				// A set flag always gives a backslash prefix.
-				cTop1 = (区切り文字挿入指定 == 0) ? '\0' : '\\';//==0:NULL
+				cTop1 = (iOptionFlag == 0) ? '\0' : '\\';//==0:NULL
 				
 				field = Generate.GetOneFieldFromString(szFigData,19);
-				try{区切り文字挿入指定 = Convert.ToInt32(field);}catch(FormatException){区切り文字挿入指定=0;}
+				try{iOptionFlag = Convert.ToInt32(field);}catch(FormatException){iOptionFlag=0;}
 				field = Generate.GetOneFieldFromString(szFigData,20);
-				cData = (区切り文字挿入指定 == 0) ?'\0' : field[0];//==0:NULL
+				cData = (iOptionFlag == 0) ?'\0' : field[0];//==0:NULL
 				
 				// 数値フィールドで加算モード入力があるときは
 				// 数値フィールドを優先し，加算モードを削除する
@@ -247,8 +247,8 @@ namespace ZALDEFEN.BCP.Windows.Components
 		{
 			SetCtlCode(iCode);
 
-			int X = (int)mFieldRect.Left;	// 始点Ｘ座標
-			int Y = (int)mFieldRect.Top;	// 始点Ｙ座標
+			int X = mFieldRect.Left;	// 始点Ｘ座標
+			int Y = mFieldRect.Top;	// 始点Ｙ座標
 			// The start point depends on rotation and alignment. With the default rotation, Left
 			// 100, Right 300 and DrawFlag 1, X is 100 + 200/2 = 200 and Y stays at Top; DrawFlag 2
 			// puts X at Right.
@@ -258,61 +258,61 @@ namespace ZALDEFEN.BCP.Windows.Components
 					switch(DrawFlag) {  
 						case 1:
 						case 3:
-							Y = (int)mFieldRect.Top + (int)(mFieldRect.Bottom - mFieldRect.Top)/2;
+							Y = mFieldRect.Top + (mFieldRect.Bottom - mFieldRect.Top)/2;
 							break;
 						case 2:
-							Y = (int)mFieldRect.Bottom;
+							Y = mFieldRect.Bottom;
 							break;
 						default:
-							Y = (int)mFieldRect.Top;
+							Y = mFieldRect.Top;
 							break;
 					}
-					X = (int)mFieldRect.Right;		// X座標設定
+					X = mFieldRect.Right;		// X座標設定
 					break;
 				case 2:
 					switch(DrawFlag) {
 						case 1:
 						case 3:
-							X = (int)mFieldRect.Right - (int)(mFieldRect.Right - mFieldRect.Left)/2;
+							X = mFieldRect.Right - (mFieldRect.Right - mFieldRect.Left)/2;
 							break;
 						case 2:
-							X = (int)mFieldRect.Left;
+							X = mFieldRect.Left;
 							break;
 						default:
-							X = (int)mFieldRect.Right;
+							X = mFieldRect.Right;
 							break;
 					}
-					Y = (int)mFieldRect.Bottom;		// Y座標設定
+					Y = mFieldRect.Bottom;		// Y座標設定
 					break;
 				case 3:
 					switch(DrawFlag) {
 						case 1:
 						case 3:
-							Y = (int)mFieldRect.Bottom - (int)(mFieldRect.Bottom - mFieldRect.Top)/2;
+							Y = mFieldRect.Bottom - (mFieldRect.Bottom - mFieldRect.Top)/2;
 							break;
 						case 2:
-							Y = (int)mFieldRect.Top;
+							Y = mFieldRect.Top;
 							break;
 						default:
-							Y = (int)mFieldRect.Bottom;
+							Y = mFieldRect.Bottom;
 							break;
 					}
-					X = (int)mFieldRect.Left;			// X座標設定
+					X = mFieldRect.Left;			// X座標設定
 					break;
 				default:
 					switch(DrawFlag) {
 						case 1:
 						case 3:
-							X = (int)mFieldRect.Left + (int)(mFieldRect.Right - mFieldRect.Left)/2;
+							X = mFieldRect.Left + (mFieldRect.Right - mFieldRect.Left)/2;
 							break;
 						case 2:
-							X = (int)mFieldRect.Right;
+							X = mFieldRect.Right;
 							break;
 						default:
-							X = (int)mFieldRect.Left;
+							X = mFieldRect.Left;
 							break;
 					}
-					Y = (int)mFieldRect.Top;			// Y座標設定
+					Y = mFieldRect.Top;			// Y座標設定
 					break;
 			}
 			// リテラル初期化
@@ -474,7 +474,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 			int offset = 0;
 			// The data command is split into blocks of at most COMMANDSIZE bytes. For example, 250
 			// bytes with a COMMANDSIZE of 100 go out as 100, 100 and 50.
-			while(((int)(wszCode.Length)) > offset)
+			while(wszCode.Length > offset)
 			{
 				byte[] work = new byte[Math.Min(pCom.COMMANDSIZE,wszCode.Length - offset)];
 				trans = pCom.GetTransBlock(work.Length);

@@ -60,7 +60,6 @@ namespace ZALDEFEN.BCP.Windows.Components
             {
                 return false;
             }
-            Convert.ToString(iCnt);
             wData = m_Extention;
             if (wData.Length == 0)
             {
@@ -142,7 +141,7 @@ namespace ZALDEFEN.BCP.Windows.Components
 
             if (NumFlag)
             {
-                int x;
+                int iOptionFlag;
                 ///////////////////////////////
                 p = Generate.GetOneFieldFromString(wData, 12);
 
@@ -160,16 +159,16 @@ namespace ZALDEFEN.BCP.Windows.Components
 
                 try
                 {
-                    x = Convert.ToInt32(p);
+                    iOptionFlag = Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
-                    x = 0;
+                    iOptionFlag = 0;
                 }
 
                 p = Generate.GetOneFieldFromString(wData, 14);
 
-                if (x == 0)
+                if (iOptionFlag == 0)
                 {
                     iCheckDigit = '\0';
                 }
@@ -185,18 +184,18 @@ namespace ZALDEFEN.BCP.Windows.Components
 
                 try
                 {
-                    x = Convert.ToInt32(p);
+                    iOptionFlag = Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
-                    x = 0;
+                    iOptionFlag = 0;
                 }
 
                 p = Generate.GetOneFieldFromString(wData, 16);
 
                 try
                 {
-                    Increment = (x == 0) ? 0 : Convert.ToInt64(p);
+                    Increment = (iOptionFlag == 0) ? 0 : Convert.ToInt64(p);
                 }
                 catch (FormatException)
                 {
@@ -207,17 +206,17 @@ namespace ZALDEFEN.BCP.Windows.Components
                 p = Generate.GetOneFieldFromString(wData, 17);
                 try
                 {
-                    x = Convert.ToInt32(p);
+                    iOptionFlag = Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
-                    x = 0;
+                    iOptionFlag = 0;
                 }
 
                 p = Generate.GetOneFieldFromString(wData, 18);
                 try
                 {
-                    iDecimal = (x == 0) ? 0 : Convert.ToInt32(p);
+                    iDecimal = (iOptionFlag == 0) ? 0 : Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
@@ -228,14 +227,14 @@ namespace ZALDEFEN.BCP.Windows.Components
                 p = Generate.GetOneFieldFromString(wData, 19);
                 try
                 {
-                    x = Convert.ToInt32(p);
+                    iOptionFlag = Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
-                    x = 0;
+                    iOptionFlag = 0;
                 }
 
-                if (x == 0)
+                if (iOptionFlag == 0)
                 {
                     iDelimita = 0;
                 }
@@ -251,14 +250,14 @@ namespace ZALDEFEN.BCP.Windows.Components
                 p = Generate.GetOneFieldFromString(wData, 20);
                 try
                 {
-                    x = Convert.ToInt32(p);
+                    iOptionFlag = Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
-                    x = 0;
+                    iOptionFlag = 0;
                 }
 
-                if (x == 0)
+                if (iOptionFlag == 0)
                 {
                     cTop1 = '\0';
                 }
@@ -274,16 +273,16 @@ namespace ZALDEFEN.BCP.Windows.Components
                 p = Generate.GetOneFieldFromString(wData, 21);
                 try
                 {
-                    x = Convert.ToInt32(p);
+                    iOptionFlag = Convert.ToInt32(p);
                 }
                 catch (FormatException)
                 {
-                    x = 0;
+                    iOptionFlag = 0;
                 }
 
                 p = Generate.GetOneFieldFromString(wData, 22);
 
-                if (x == 0)
+                if (iOptionFlag == 0)
                 {
                     cData = '\0';
                 }
@@ -350,9 +349,9 @@ namespace ZALDEFEN.BCP.Windows.Components
                 Interval = 0;
             }
 
-            // 66 is 'B'. With that background the width and height stay zero, which makes the
-            // format builders take the no-background command.
-            if (Back != 66)
+            // With background 'B' the width and height stay zero, which makes the format builders
+            // take the no-background command.
+            if (Back != 'B')
             {
                 p = Generate.GetOneFieldFromString(wData, 9);
                 try
@@ -499,21 +498,21 @@ namespace ZALDEFEN.BCP.Windows.Components
                 // This converts points to tenths of a millimetre, then scales by the font's own
                 // and the user's percentages. Example: 12 pt gives 12*254/72 = 42.33, and at
                 // ymul=100 and yz=100 that is 42.
-                f = (double)fontSize * 254.0 / 72.0;
-                f *= (double)ymul / 100;
+                f = fontSize * 254.0 / 72.0;
+                f *= ymul / 100;
                 m_FontStru.Y = ((int)(f * (yz / 100.0)));
-                f = (double)fontSize * 254.0 / 72.0;
-                f *= (double)xmul / 100;
+                f = fontSize * 254.0 / 72.0;
+                f *= xmul / 100;
                 m_FontStru.X = ((int)(f * (xz / 100.0)));
             }
             else
             {
-                f = (double)fontSize * 254.0 / 72.0;
-                f *= (double)ymul / 100;
+                f = fontSize * 254.0 / 72.0;
+                f *= ymul / 100;
                 m_FontStru.X = ((int)(f / 2 * (yz / 100.0)));
-                f = (double)fontSize * 254.0 / 72.0;
-                f *= (double)xmul / 100;
-                m_FontStru.Y = ((int)(f * 2 * ((double)xz / 100.0)));
+                f = fontSize * 254.0 / 72.0;
+                f *= xmul / 100;
+                m_FontStru.Y = ((int)(f * 2 * (xz / 100.0)));
             }
             // Outline fonts take their size straight from the xSize and ySize fields, swapped when
             // the rotations differ. This replaces the computed bitmap size.
@@ -1116,17 +1115,13 @@ namespace ZALDEFEN.BCP.Windows.Components
             #region 10進数
             if (iDecimal != 0)
             {
-                wd = m_szIssData2;
                 p = m_szIssData2.Length;
                 // The point is only added when there are more digits than decimals. Example:
                 // "12345" with 2 decimals gives "123.45", while "45" stays as it is.
                 if (p > iDecimal)
                 {
-                    wd = m_szIssData2.Substring(0, m = p - iDecimal); //、前データ取得
-                    d1 = wd;
-
-                    m_szIssData2 = m_szIssData2.Substring(m_szIssData2.Length - iDecimal); //、後ろデータ取得
-                    d2 = m_szIssData2;
+                    d1 = m_szIssData2.Substring(0, p - iDecimal); //、前データ取得
+                    d2 = m_szIssData2.Substring(m_szIssData2.Length - iDecimal); //、後ろデータ取得
 
                     m_szIssData2 = d1 + "." + d2;  //"."位置調整
                 }
@@ -1242,7 +1237,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                         {
                             // Example: 8 characters with len 5 give start 3, which keeps the last
                             // 5 characters.
-                            start_seek = System.Math.Abs((int)len - end_seek); // flgによって 変更前or後文字データサイズとペイン＿szISDATAのサイズ&ずれ を比較するか、
+                            start_seek = System.Math.Abs(len - end_seek); // flgによって 変更前or後文字データサイズとペイン＿szISDATAのサイズ&ずれ を比較するか、
                         }
                         tmp = m_szIssData2.Substring(start_seek);
                         break;
@@ -1270,7 +1265,7 @@ namespace ZALDEFEN.BCP.Windows.Components
                         {
                             // For CharType 1 the offset is rounded down to an even count. Example:
                             // 9 characters with len 4 give 5/2*2 = 4.
-                            start_seek = (int)(System.Math.Abs((int)len - end_seek) / 2) * 2; //ずれ 2バイト
+                            start_seek = System.Math.Abs(len - end_seek) / 2 * 2; //ずれ 2バイト
                         }
                         tmp = m_szIssData2.Substring(start_seek);
                         break;
