@@ -206,11 +206,11 @@ namespace ZALDEFEN.BCP.Windows.Components {
 
 			try {
 				int iOffset = 0;
-				long timeout = System.DateTime.Now.Ticks;
+				long startTicks = System.DateTime.Now.Ticks;
 
 				// Elapsed milliseconds since the call. With iTimeout of 0 or less the loop never
 				// runs and null is returned.
-				while ((System.DateTime.Now.Ticks - timeout) / TimeSpan.TicksPerMillisecond < iTimeout) {
+				while ((System.DateTime.Now.Ticks - startTicks) / TimeSpan.TicksPerMillisecond < iTimeout) {
 					// Bytes left in the port when ReadBuf was full raise no further event.
 					BtPort_DataReceived(SerialCtrl, null);
 					// Returns as soon as any bytes arrive, at most RecSize of them.

@@ -76,11 +76,11 @@ namespace ZALDEFEN.BCP.Windows.Components {
 			IntPtr buf = Marshal.AllocHGlobal(RecSize);
 			try {
 				int iOffset = 0;
-				long timeout = System.DateTime.Now.Ticks;
+				long startTicks = System.DateTime.Now.Ticks;
 
 				// Without fAllDataRec any bytes end the wait; with it exactly RecSize are gathered.
 				// When time runs out first, null is returned.
-				while ((System.DateTime.Now.Ticks - timeout) / TimeSpan.TicksPerMillisecond < iTimeout) {
+				while ((System.DateTime.Now.Ticks - startTicks) / TimeSpan.TicksPerMillisecond < iTimeout) {
 					uint dwCount = 0;
 					if (!Win32.ReadFile(hDevice, buf, (uint)(RecSize - iOffset), ref dwCount, polDevice) && !WaitPending(ref dwCount)) {
 						return null;
