@@ -4,8 +4,8 @@
 # (callback URLs appended to $SKYPRINT_CALLBACK_LOG). Usage: stubs/start-skyprint.sh 'skyprint:///tpcl?data=...'
 set -e
 root=$(cd "$(dirname "$0")/.." && pwd)
-app=$root/001_SkyPrintWin/src/bin/Debug/net48
-dotnet build -nologo -v q "$root/001_SkyPrintWin/src/SkyPrintWin.csproj"
+app=$root/SkyPrintWin/bin/Debug/net48
+dotnet build -nologo -v q "$root/SkyPrintWin/SkyPrintWin.csproj"
 bash "$root/stubs/win32/install.sh" "$app"
 export WIN32_STUB_SPOOL_DIR="${WIN32_STUB_SPOOL_DIR:-${TMPDIR:-/tmp}/skyprint-spool}"
 export SKYPRINT_CALLBACK_LOG="${SKYPRINT_CALLBACK_LOG:-$WIN32_STUB_SPOOL_DIR/callback.log}"
